@@ -1,0 +1,12 @@
+using System;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+[assembly: AssemblyTitle("AlriLor.Peripherals")]
+[assembly: AssemblyVersion("1.0.0.17")]
+
+[module: SuppressIldasm()]
+namespace System.Runtime.CompilerServices {	   
+    public sealed class SuppressIldasmAttribute : Attribute {
+    }
+}
