@@ -15,7 +15,7 @@ using System;
                 AttributeTargets.Interface |
                 AttributeTargets.Parameter |
                 AttributeTargets.Delegate, AllowMultiple = true, Inherited = false)]
-public sealed class ObfuscationAttribute : Attribute
+public sealed partial class ObfuscationAttribute : Attribute
 {
     /// <summary>
     /// AllowMultiple lets one element carry several instances, one per Feature; with Inherited

@@ -1,29 +1,8 @@
 using System;
 
 /// <summary>
-/// AllowMultiple lets one element carry several instances, each with its own Feature. Inherited is
-/// false, so derived classes do not pick it up.
+/// Merged with 002_VersionInfo/src/ObfuscationAttribute.cs, which holds the members and their defaults.
 /// </summary>
-[AttributeUsage(
-  AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Enum |
-  AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field | AttributeTargets.Event |
-  AttributeTargets.Interface | AttributeTargets.Parameter | AttributeTargets.Delegate,
-  AllowMultiple=true, Inherited=false)]
-public sealed class ObfuscationAttribute : Attribute
+public sealed partial class ObfuscationAttribute : Attribute
 {
-   // The default value is "all".
-   public   String Feature { get { return m_feature; }  set { m_feature = value; }}
-   private  String m_feature = "all";
-
-   // The default is true.
-   public   bool   Exclude       { get { return m_exclude; }  set { m_exclude = value; }}
-   private  bool   m_exclude     = true;
-
-   // The default value is true.
-   public   bool   ApplyToMembers { get { return m_applyToMembers; }  set { m_applyToMembers = value; }}
-   private  bool   m_applyToMembers = true;
-
-   // The default is true.
-   public   bool   StripAfterObfuscation   { get { return m_strip; }  set { m_strip = value; }}
-   private  bool   m_strip = true;
 }

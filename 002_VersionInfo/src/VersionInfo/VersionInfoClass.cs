@@ -2,7 +2,7 @@ using System;
 
 namespace VersionInfo
 {
-    static class VersionInfoClass
+    static partial class VersionInfoClass
     {
         public static int MAJOR { get { return _MAJOR; } }
         public static int MINOR { get { return _MINOR; } }

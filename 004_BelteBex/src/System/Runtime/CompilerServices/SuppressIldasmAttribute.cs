@@ -3,7 +3,7 @@ namespace System.Runtime.CompilerServices
     /// <summary>
     /// Summary for SuppressILDasmAttribute
     /// </summary>
-    public sealed class SuppressIldasmAttribute
+    public sealed partial class SuppressIldasmAttribute
         : Attribute
     {
         /// <summary>

@@ -4,14 +4,9 @@ namespace System.Runtime.CompilerServices
 {
     /// <summary>
     /// Represents a copyright attribute to prevent or deter blind disassembly using ILDASM.
+    /// Merged with 004_BelteBex's copy, which holds the constructor.
     /// </summary>
-    sealed public class SuppressIldasmAttribute : Attribute
+    sealed public partial class SuppressIldasmAttribute : Attribute
     {
-        /// <summary>
-        /// Marker only: it has no state, so only its presence on a target matters.
-        /// </summary>
-        public SuppressIldasmAttribute()
-        {
-        }
     }
 }

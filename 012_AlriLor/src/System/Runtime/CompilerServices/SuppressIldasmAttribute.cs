@@ -7,6 +7,6 @@ using System.Runtime.CompilerServices;
 
 [module: SuppressIldasm()]
 namespace System.Runtime.CompilerServices {	   
-    public sealed class SuppressIldasmAttribute : Attribute {
+    public sealed partial class SuppressIldasmAttribute : Attribute {
     }
 }
