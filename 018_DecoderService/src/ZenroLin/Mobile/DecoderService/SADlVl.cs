@@ -101,7 +101,7 @@ namespace ZenroLin.Mobile.DecoderService
                         String idNo = Encoding.ASCII.GetString(data, 0, data.Length);
                         dst.Age = src.Age;
                         dst.Dob = src.Dob;
-                        dst.Gender = dst.Gender;
+                        dst.Gender = src.Gender;
                         dst.SACitizen = src.SACitizen;
                         dst.IdNumber = idNo;
                     }

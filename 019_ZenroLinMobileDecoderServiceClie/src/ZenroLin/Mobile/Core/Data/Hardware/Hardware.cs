@@ -1,0 +1,2 @@
+// The namespace OIDecoderClient imports; no type of it is used.
+namespace ZenroLin.Mobile.Core.Data.Hardware{}
