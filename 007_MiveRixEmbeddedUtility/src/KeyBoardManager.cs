@@ -9,7 +9,7 @@ namespace MiveRix.Embedded.Utility
 	/// <remarks>
 	/// This class need only be instantiated one time.
 	/// </remarks>
-	public class KeyBoardManager
+	public partial class KeyBoardManager
 	{
 
 		/// <summary>

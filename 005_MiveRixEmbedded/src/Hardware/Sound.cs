@@ -14,7 +14,7 @@ namespace MiveRix.Embedded.Hardware
     /// The class gets instantiated during the RDT (Device Abstraction Layer )construction first loads
     /// a list of Sounds then wait To play them When instructed
     /// </summary>
-    public class Sound
+    public partial class Sound
     {
         #region P/Invoke
         /// <summary>

@@ -1277,7 +1277,7 @@ namespace MiveRix.Embedded.Decoding
 				if (SymbologyConfigurator.Symbologies.RSS == Symbology) // Returns three states
 				{
 					// It's possible, but not probable to have these combinations
-                    const SymbologyConfigurator.SymbologyFlags NotRss = SymbologyConfigurator.SymbologyFlags.RssExpStackedEnable | SymbologyConfigurator.SymbologyFlags.RssExpEnable | SymbologyConfigurator.SymbologyFlags.RssLtdEnable;
+                    const SymbologyConfigurator.SymbologyFlags NotRss = SymbologyConfigurator.SymbologyFlags.RssEnable | SymbologyConfigurator.SymbologyFlags.RseEnable | SymbologyConfigurator.SymbologyFlags.RslEnable;
 					bool bRss = false;
 					// Only the three listed flags are tested, so any one of them counts as
 					// enabled; the other flags have no effect here.

@@ -305,7 +305,7 @@ namespace MiveRix.Embedded.Decoding
  
                         else if (m_Id.ToUpper() == "SETOCR")
                         {
-                            // All five children are required, even when the font is DISABLED.
+                            // All five children are required, even when the font is None.
                             SymbologyConfigurator.OCRFonts? m_Font = null;
                             String m_Pattern   = null;
                             String m_GroupG    = null;
@@ -352,9 +352,9 @@ namespace MiveRix.Embedded.Decoding
                                 m_CheckChar == null){
                                 throw new DecodeException("Decode OCR Cannot Be Set.  Not All Parameters Have Been Specified.");
                             }
-                            // A DISABLED font makes no call at all, so the decoder keeps whatever
+                            // A None font makes no call at all, so the decoder keeps whatever
                             // OCR state it already had.
-                            if (m_Font != SymbologyConfigurator.OCRFonts.DISABLED){
+                            if (m_Font != SymbologyConfigurator.OCRFonts.None){
                                 Object[]     t_Parameters    = new Object[5];
                                 t_Parameters[0] = m_Font;
                                 t_Parameters[1] = m_Pattern;

@@ -608,7 +608,7 @@ namespace MiveRix.Embedded.Decoding
         {
             try
             {
-                if (e.HotKeyState == HotKey.HotKeyStates.Pressed)
+                if (e.HotKeyState == HotKey.HotKeyStates.KeyDown)
                 {
                     //Attempt scan
                     if (oDecodeAssembly.ScanInProgress)
