@@ -324,6 +324,7 @@ namespace MiveRix.Embedded.Decoding
 		} // End MultiDecodeEventArgs
 
 		/// <summary>A rectangle used as the decode centering window.</summary>
+		[StructLayout(LayoutKind.Sequential)]
 		public class CenteringWindow
 		{
 			/// <summary>Left edge.</summary>
