@@ -7,7 +7,7 @@
  * The device identity and state come from a settings file: $STANDIN_DEVICE_INI, else device.ini beside
  * this library; lines KEY=VALUE whose keys are the HAL names (SerialNumber, SerialNumberEx, PartNumber,
  * ModelNumber, KernelMajorVersion, KernelDate, ...), plus ACLineStatus, BatteryFlag, BatteryLifePercent,
- * LedCount, NumLock, CapsLock, BackLight. A value that is absent makes KernelIoControl fail, as on a
+ * LedCount, Beeper, NumLock, CapsLock, BackLight. A value that is absent makes KernelIoControl fail, as on a
  * device whose HAL lacks it. Power, reset, suspend, LED and sound requests are never carried out here:
  * each is appended to the request log, $STANDIN_REQUEST_LOG, else coredll-requests.log beside this library. */
 #define _GNU_SOURCE
