@@ -2,13 +2,15 @@ namespace AlriLor.Peripherals
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Linq;
     using System.Reflection;
     using AlriLor.EF;
 
     /// <summary>
     /// Base of the peripheral managers (barcode decoders, fingerprint readers). One instance per
-    /// manager type. On first use it looks through the program's loaded assemblies for classes
+    /// manager type. On first use it loads the plug-in assemblies beside this one (the program's
+    /// folder) and looks through the program's loaded assemblies for classes
     /// marked [Export(typeof(D))], D one of DecoderWorkerHelperTypes, creates each one's
     /// ImportedType and keeps those that implement one of DecoderWorkerTypes; then OnInitialize runs.
     /// </summary>
@@ -58,6 +60,7 @@ namespace AlriLor.Peripherals
         {
             var helperTypes = DecoderWorkerHelperTypes.ToList();
             var workerTypes = DecoderWorkerTypes.ToList();
+            LoadPlugIns();
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
                 Type[] types;
@@ -98,6 +101,30 @@ namespace AlriLor.Peripherals
             }
             Warn("{0}: {1} peripheral(s)", String.Join(",", GetPeripheralCategories.ToArray()), peripherals.Count);
             OnInitialize();
+        }
+
+        /// <summary>
+        /// Loads the assemblies of the program's folder that are not loaded yet, so that plug-ins
+        /// nothing refers to (fingerprint readers, decoders) are seen by the scan.
+        /// </summary>
+        void LoadPlugIns()
+        {
+            var loaded = new HashSet<string>(AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetName().Name), StringComparer.OrdinalIgnoreCase);
+            foreach (var file in Directory.GetFiles(Path.GetDirectoryName(typeof(PeripheralManagerBase).Assembly.Location), "*.dll"))
+            {
+                try
+                {
+                    if (!loaded.Contains(AssemblyName.GetAssemblyName(file).Name))
+                        Assembly.LoadFrom(file);
+                }
+                catch (BadImageFormatException)
+                {
+                }
+                catch (Exception ex)
+                {
+                    Exception(ex, "Cannot load {0}", file);
+                }
+            }
         }
 
         #region Logging
