@@ -245,7 +245,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 if (this.ConnectionCheck(inStartup))
                 {
                     var packetOut = new pktProcessId();
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktProcessId;
                     if (pktRecieved == null)

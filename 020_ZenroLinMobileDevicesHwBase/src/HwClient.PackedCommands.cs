@@ -29,7 +29,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.Barcode;
                     packetOut.Status = ActionStatus.Start;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
@@ -62,7 +62,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction(); 
                     packetOut.Action = ActionType.Barcode;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);
@@ -95,7 +95,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     packetOut.Action = ActionType.BarcodeImager;
                     packetOut.Status = ActionStatus.Start;
                     packetOut.Caption = Caption;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
@@ -128,7 +128,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.BarcodeImager;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);
@@ -161,7 +161,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     packetOut.Status = ActionStatus.Start;
                     packetOut.TimestampImage = timestampImage;
                     packetOut.Caption = Caption;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
@@ -193,7 +193,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.Imager;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut);
+                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);

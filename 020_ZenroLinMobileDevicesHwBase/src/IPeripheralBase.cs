@@ -1,0 +1,9 @@
+namespace ZenroLin.Mobile.Devices.Hw.Base
+{
+    /// <summary>
+    /// Common base of the service's devices (barcode reader, barcode imager, imager).
+    /// </summary>
+    public interface IPeripheralBase
+    {
+    }
+}
