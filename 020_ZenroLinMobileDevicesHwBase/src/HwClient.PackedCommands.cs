@@ -105,7 +105,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     }
 
                     /// return status
-                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.Barcode 
+                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.BarcodeImager 
                         && pktRecieved.Status == ActionStatus.Start;
                 }
             }
@@ -171,7 +171,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     }
 
                     /// return status
-                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.Barcode && pktRecieved.Status == ActionStatus.Start;
+                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.Imager && pktRecieved.Status == ActionStatus.Start;
                 }
             }
             catch (Exception ex)
