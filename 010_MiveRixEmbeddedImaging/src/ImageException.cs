@@ -11,7 +11,7 @@ namespace MiveRix.Embedded.Imaging
     /// If the decoder does not fully initialize, the recommendation is to
     /// free the decoder and try again.  
     /// </remarks>
-    public class ImageException : Exception
+    public partial class ImageException : Exception
     {
         #region Native Methods
         /// <summary>

@@ -850,7 +850,7 @@ namespace MiveRix.Embedded.Imaging
 			try
 			{
 				//Determine if the key is down or not.
-				if(e.HotKeyState == HotKey.KeyStates.down)
+				if(e.HotKeyState == HotKey.HotKeyStates.KeyDown)
 				{
 					//If we are executing a capture, then return 
 					if((Capturing == true) || (AutoCapture == true))
@@ -1643,7 +1643,7 @@ namespace MiveRix.Embedded.Imaging
 			try 
 			{
 				//24 bit bmp files are not supported.
-				if (fileFormat == ImageAssembly.ImageFormats.BMPFile)
+				if (fileFormat == ImageAssembly.ImageFormats.Bmp)
 				{
 					// FileMode.Open throws if the file does not exist, before the imaging library
 					// is called.
