@@ -21,7 +21,7 @@ namespace ZenroLin.Mobile.Config
             {
                 if (applicationStartupPath == null)
                 {
-                    applicationStartupPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\";
+                    applicationStartupPath = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\";
                 }
                 return applicationStartupPath;
             }
