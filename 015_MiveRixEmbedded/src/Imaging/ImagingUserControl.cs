@@ -1662,8 +1662,8 @@ namespace MiveRix.Embedded.Imaging
 				//Zoom to the correct position.
 				if(EnableScrollbars == true)
 				{
-					oHscroll.Value = 0;
-					oVscroll.Value = 0;
+					oHscroll.Value = oHscroll.Minimum;
+					oVscroll.Value = oVscroll.Minimum;
 				}
 
 				if((EnableZoom == true) || (SilentZoom == true))
@@ -1680,8 +1680,8 @@ namespace MiveRix.Embedded.Imaging
 				//width by Zoom to get the new size zoomed into the image.
 				//Example .. 640/(10) = 64, if zoom = 10, then 64*10 = 640, thus you can see the whole image.
 				//Example .. 640/(1) = 640, if zoom = 0, then 640 * 1 = 640, thus you can only see the left most pixel.
-				ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum + 1);
-				ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum + 1);
+				ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
+				ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
 
 				Refresh();
 			}
