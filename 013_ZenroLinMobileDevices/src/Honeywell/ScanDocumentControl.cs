@@ -408,7 +408,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                 client = new OIDecoderClient();
                 // Plates stays null if decoding throws; the exception is reported and the method
                 // then returns null.
-                client.AnprDecode(bmp, ref plates);
+                client.AnprDecode(bmp, out plates);
 
 
             }
