@@ -381,7 +381,7 @@ namespace ZenroLin.Mobile.Devices {
 
                     // The base64 PNG is built only when no cached value exists and pcbPhoto holds
                     // an image. After the first success the cached string is returned. If no image
-                    // is shown, the result is null.
+                    // is shown, the result is empty (a window caption may not be null).
                     if ((text == null) && (pcbPhoto.Image != null)) {
                         try {
                             System.IO.MemoryStream ms = new System.IO.MemoryStream();
@@ -399,7 +399,7 @@ namespace ZenroLin.Mobile.Devices {
                         }
                     }
 
-                    return text;
+                    return text ?? string.Empty;
                 }
 
                 // Setting Text is ignored; the value only ever comes from the displayed image.

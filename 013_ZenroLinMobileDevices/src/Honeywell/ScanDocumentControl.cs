@@ -264,7 +264,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                     }
                 }
 
-                return this.text;
+                return this.text ?? string.Empty;
             }
             set
             {
