@@ -48,28 +48,32 @@ namespace ZenroLin.Mobile.Examples
             Show("Serial number: " + device.GetSerialNumber());
 
             ICameraControl camera = null;
-            if (cameras.HasCamera)
+            IDocumentImagingControl document = null;
+            IBarcodeScanner scanner = null;
+            form.Load += (sender, args) =>
             {
-                camera = cameras.GetCameraControl();
-                ((Control)camera).Parent = form;
-            }
+                if (cameras.HasCamera)
+                {
+                    camera = cameras.GetCameraControl();
+                    ((Control)camera).Parent = form;
+                }
 
-            IDocumentImagingControl document = scanners.GetImageScannerControl();
-            document.ANPR = true;
-            document.Feedback += (s, e) => Show("Document: " + e.FeedbackMessage + (e.Status ? " (" + e.CountryCode + ", confidence " + e.ConfidenceLevel + ")" : ""));
-            var documentControl = (Control)document;
-            documentControl.Parent = form;
-            documentControl.Left = 270;
+                document = scanners.GetImageScannerControl();
+                document.ANPR = true;
+                document.Feedback += (s, e) => Show("Document: " + e.FeedbackMessage + (e.Status ? " (" + e.CountryCode + ", confidence " + e.ConfidenceLevel + ")" : ""));
+                var documentControl = (Control)document;
+                documentControl.Parent = form;
+                documentControl.Left = 270;
 
-            IBarcodeScanner scanner = scanners.GetBarcodeScanner();
-            scanner.EventsForm = form;
-            scanner.BarcodeRead += (s, e) => Show("Barcode: " + e.Text);
-            scanner.StatusChanged += (s, e) => Show("Scanner: " + e.Value);
+                scanner = scanners.GetBarcodeScanner();
+                scanner.EventsForm = form;
+                scanner.BarcodeRead += (s, e) => Show("Barcode: " + e.Text);
+                scanner.StatusChanged += (s, e) => Show("Scanner: " + e.Value);
 
-            IBarcodeScanner idScanner = scanners.GetDecoderBarcodeScanner();
-            idScanner.BarcodeRead += (s, e) => Show("ID document: " + e.DocumentType + " " + e.Text);
-            idScanner.StatusChanged += (s, e) => Show("ID scanner: " + e.Value);
-
+                IBarcodeScanner idScanner = scanners.GetDecoderBarcodeScanner();
+                idScanner.BarcodeRead += (s, e) => Show("ID document: " + e.DocumentType + " " + e.Text);
+                idScanner.StatusChanged += (s, e) => Show("ID scanner: " + e.Value);
+            };
             form.Shown += (s, e) => scanner.ScannerOn = true;
             form.FormClosed += (s, e) =>
             {
