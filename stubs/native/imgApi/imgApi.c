@@ -15,46 +15,9 @@
 enum { Success = 0, ErrorMemoryAllocation = 1, ErrorFileCreation = 3, ErrorInvalidParm = 7 };
 enum { IMG_JPG, IMG_PNG, IMG_BMP };
 
-/* The libgdiplus (GDI+ flat API) entry points used; WCHAR is 16-bit there. */
-typedef uint16_t WCHAR;
-typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
-typedef struct { uint32_t version; void *callback; int32_t noThread, noCodecs; } StartupInput;
-typedef struct {
-    GUID clsid, formatID;
-    const WCHAR *codecName, *dllName, *formatDescription, *filenameExtension, *mimeType;
-    uint32_t flags, version, sigCount, sigSize;
-    const uint8_t *sigPattern, *sigMask;
-} CodecInfo;
-typedef struct { GUID guid; uint32_t numberOfValues, type; void *value; } EncoderParameter;
-typedef struct { uint32_t count; EncoderParameter parameter[1]; } EncoderParameters;
-typedef struct { float x, y, width, height; } RectF;
-typedef struct { int32_t x, y; } Point;
+#include "../gdiplus.h"
 
-int GdiplusStartup(uintptr_t *token, const StartupInput *input, void *output);
-int GdipCreateBitmapFromScan0(int w, int h, int stride, int format, uint8_t *scan0, void **bitmap);
-int GdipGetImageGraphicsContext(void *image, void **graphics);
-int GdipGraphicsClear(void *graphics, uint32_t argb);
-int GdipCreatePen1(uint32_t argb, float width, int unit, void **pen);
-int GdipDrawLinesI(void *graphics, void *pen, const Point *points, int count);
-int GdipImageRotateFlip(void *image, int type);
-int GdipGetGenericFontFamilySansSerif(void **family);
-int GdipCreateFont(void *family, float size, int style, int unit, void **font);
-int GdipCreateSolidFill(uint32_t argb, void **brush);
-int GdipDrawString(void *graphics, const WCHAR *text, int length, void *font, const RectF *layout,
-                   void *format, void *brush);
-int GdipGetImageEncodersSize(uint32_t *count, uint32_t *size);
-int GdipGetImageEncoders(uint32_t count, uint32_t size, CodecInfo *encoders);
-int GdipSaveImageToFile(void *image, const WCHAR *file, const GUID *encoder, const EncoderParameters *params);
-int GdipDeletePen(void *pen);
-int GdipDeleteFont(void *font);
-int GdipDeleteBrush(void *brush);
-int GdipDeleteGraphics(void *graphics);
-int GdipDisposeImage(void *image);
-
-#define PixelFormat24bppRGB 0x00021808
 #define Rotate180FlipNone 2
-#define EncoderParameterValueTypeLong 4
-static const GUID EncoderQuality = { 0x1d5be4b5, 0xfa4a, 0x452d, { 0x9c, 0xdd, 0x5d, 0xb3, 0x51, 0x05, 0xe7, 0xeb } };
 
 /* UTF-8 (how Mono passes an ANSI string) to NUL-terminated UTF-16, device backslashes kept or made '/'. */
 static WCHAR *widen(const char *s, int slashes)
@@ -69,29 +32,6 @@ static WCHAR *widen(const char *s, int slashes)
     }
     *q = 0;
     return w;
-}
-
-static int find_encoder(const char *mime, GUID *clsid)
-{
-    uint32_t count = 0, size = 0, i, j;
-    CodecInfo *codecs;
-    int found = 0;
-    if (GdipGetImageEncodersSize(&count, &size) != 0 || size == 0)
-        return 0;
-    codecs = malloc(size);
-    if (GdipGetImageEncoders(count, size, codecs) == 0) {
-        for (i = 0; i < count && !found; i++) {
-            const WCHAR *m = codecs[i].mimeType;
-            for (j = 0; m && mime[j] && m[j] == (WCHAR)mime[j]; j++)
-                ;
-            if (m && mime[j] == '\0' && m[j] == 0) {
-                *clsid = codecs[i].clsid;
-                found = 1;
-            }
-        }
-    }
-    free(codecs);
-    return found;
 }
 
 static int32_t read_int(const uint8_t **p)

@@ -11,33 +11,8 @@
 #include <string.h>
 #include "imgapi.h"
 
-typedef struct { uint32_t version; void *callback; int32_t noThread, noCodecs; } StartupInput;
-typedef struct {
-    GUID clsid, formatID;
-    const WCHAR *codecName, *dllName, *formatDescription, *filenameExtension, *mimeType;
-    uint32_t flags, version, sigCount, sigSize;
-    const uint8_t *sigPattern, *sigMask;
-} CodecInfo;
-typedef struct { GUID guid; uint32_t numberOfValues, type; void *value; } EncoderParameter;
-typedef struct { uint32_t count; EncoderParameter parameter[1]; } EncoderParameters;
-
-int GdiplusStartup(uintptr_t *token, const StartupInput *input, void *output);
-int GdipGetImageEncodersSize(uint32_t *count, uint32_t *size);
-int GdipGetImageEncoders(uint32_t count, uint32_t size, CodecInfo *encoders);
-int GdipSaveImageToFile(void *image, const WCHAR *file, const GUID *encoder, const EncoderParameters *params);
-int GdipGetGenericFontFamilySansSerif(void **family);
-int GdipCreateFont(void *family, float size, int style, int unit, void **font);
-int GdipCreateSolidFill(uint32_t argb, void **brush);
-int GdipMeasureString(void *graphics, const WCHAR *text, int length, void *font, const RectF *layout,
-                      void *format, RectF *bounds, int *fitted, int *lines);
-int GdipDrawString(void *graphics, const WCHAR *text, int length, void *font, const RectF *layout,
-                   void *format, void *brush);
-int GdipDeleteFont(void *font);
-int GdipDeleteBrush(void *brush);
-
 /* Raw formats of libgdiplus: the first field of ImageFormatBMP, ImageFormatJPEG, ImageFormatPNG. */
 enum { RAW_BMP = 0xb96b3cab, RAW_JPEG = 0xb96b3cae, RAW_PNG = 0xb96b3caf };
-static const GUID EncoderQuality = { 0x1d5be4b5, 0xfa4a, 0x452d, { 0x9c, 0xdd, 0x5d, 0xb3, 0x51, 0x05, 0xe7, 0xeb } };
 
 static Dib *dibs;
 
@@ -303,28 +278,6 @@ static void *load(const WCHAR *name, uint32_t raw)
 void *imgLoadBMP(const WCHAR *sFilename) { return load(sFilename, RAW_BMP); }
 void *imgLoadJPG(const WCHAR *sFilename) { return load(sFilename, RAW_JPEG); }
 void *imgLoadPNG(const WCHAR *sFilename) { return load(sFilename, RAW_PNG); }
-
-static int find_encoder(const char *mime, GUID *clsid)
-{
-    uint32_t count = 0, size = 0, i, j;
-    CodecInfo *codecs;
-    int found = 0;
-    if (GdipGetImageEncodersSize(&count, &size) != 0 || size == 0 || (codecs = malloc(size)) == NULL)
-        return 0;
-    if (GdipGetImageEncoders(count, size, codecs) == 0) {
-        for (i = 0; i < count && !found; i++) {
-            const WCHAR *m = codecs[i].mimeType;
-            for (j = 0; m && mime[j] && m[j] == (WCHAR)mime[j]; j++)
-                ;
-            if (m && mime[j] == '\0' && m[j] == 0) {
-                *clsid = codecs[i].clsid;
-                found = 1;
-            }
-        }
-    }
-    free(codecs);
-    return found;
-}
 
 static int save(void *hDIB, const WCHAR *name, const char *mime, int bits, int quality)
 {
