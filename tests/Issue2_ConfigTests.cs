@@ -117,7 +117,7 @@ namespace ZenroLin.Mobile.Tests
 			{
 				try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
 			}
-			foreach (var f in files.Concat(new[] {"Application.log", "Upgrade.config", "UpgradeErrors.txt", "app.config"}))
+			foreach (var f in files.Concat(new[] {"Application.log", "Upgrade.config", "UpgradeErrors.txt"}))
 			{
 				File.Delete(Path.Combine(Bin, f));
 			}
@@ -151,6 +151,7 @@ namespace ZenroLin.Mobile.Tests
 		{
 			var output = Issue2Programs.Mono("Config.exe", "-v", output: true);
 
+			Assert.Matches(@"^1\.0\.[1-9]\d*\.\d+$", output.Trim());
 			Assert.Equal(AssemblyName.GetAssemblyName(Path.Combine(Issue2Programs.Bin, "Config.exe")).Version.ToString(), output.Trim());
 		}
 
@@ -255,17 +256,17 @@ namespace ZenroLin.Mobile.Tests
 			Assert.Equal("started: -autologin", Issue2Programs.AppStarts().Last());
 		}
 
-		private void WriteAppConfig()
+		/// <summary>The dependency folder that the shipped bin/app.config names.</summary>
+		private static string DependenciesFolder()
 		{
-			File.WriteAllText(Path.Combine(Issue2Programs.Bin, "app.config"),
-			                  "<configuration><appSettings><add key=\"DeviceDependenciesFolder\" value=\"deps\" />" +
-			                  "<add key=\"ClientConfigKey\" value=\"key-1\" /></appSettings></configuration>");
+			return XDocument.Load(Path.Combine(Issue2Programs.Bin, "app.config")).Root.Element("appSettings").Elements("add")
+			                .Single(e => (string)e.Attribute("key") == "DeviceDependenciesFolder").Attribute("value").Value;
 		}
 
 		[Fact]
 		public void MainForm_DownloadsNewAndChangedDependenciesThenStartsTheAppWithTheClientId()
 		{
-			var deps = Directory.CreateDirectory(Path.Combine(temp, "deps")).FullName;
+			var deps = Directory.CreateDirectory(Path.Combine(temp, DependenciesFolder())).FullName;
 			File.WriteAllText(Path.Combine(deps, "New.dlldep"), "new");
 			File.WriteAllText(Path.Combine(deps, "Changed.dlldep"), "changed v2");
 			File.WriteAllText(Path.Combine(deps, "Same.dlldep"), "same");
@@ -273,7 +274,6 @@ namespace ZenroLin.Mobile.Tests
 			File.WriteAllText(Path.Combine(Issue2Programs.Bin, "Same.dll"), "same");
 			var sameTime = new DateTime(2020, 1, 1);
 			File.SetLastWriteTime(Path.Combine(Issue2Programs.Bin, "Same.dll"), sameTime);
-			WriteAppConfig();
 
 			using (var server = Issue2Programs.Start("mono", "\"" + Path.Combine(Issue2Programs.Bin, "DeviceSetupService.exe") + "\" \"" + temp + "\"", temp, null, true))
 			{
@@ -299,8 +299,6 @@ namespace ZenroLin.Mobile.Tests
 		[Fact]
 		public void MainForm_WithSkipDependencies_AsksNoServerAndStartsTheApp()
 		{
-			WriteAppConfig();
-
 			Issue2Programs.Mono("Config.exe", "-l", temp);
 
 			Assert.False(File.Exists(Path.Combine(temp, "UpgradeErrors.txt")));

@@ -8,7 +8,7 @@ using ZenroLin.Mobile.Devices.Scanners;
 namespace ZenroLin.Mobile.Examples
 {
     /// <summary>
-    /// Hosts the Honeywell device plug-in as the ZenroLin application does: App.config names the
+    /// Hosts the Honeywell device plug-in as the ZenroLin application does: app.config names the
     /// device assembly (AppConfig.DeviceAssembly, after which the hardware service is named), the
     /// providers hand out the camera control, the document control and the barcode scanners, and
     /// the device serial number is shown. What the plug-in reports is listed on the form and on
@@ -35,7 +35,7 @@ namespace ZenroLin.Mobile.Examples
             Show("Device assembly: " + AppConfig.DeviceAssembly);
             if (string.IsNullOrEmpty(AppConfig.DeviceAssembly))
             {
-                Console.Error.WriteLine("Set DeviceAssembly in App.config beside ZenroLin.Mobile.Library.dll");
+                Console.Error.WriteLine("Set DeviceAssembly in app.config beside ZenroLin.Mobile.Library.dll");
                 return 1;
             }
 

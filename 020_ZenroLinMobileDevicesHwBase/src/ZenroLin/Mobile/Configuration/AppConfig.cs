@@ -6,7 +6,7 @@ using System.Xml.Linq;
 namespace ZenroLin.Mobile.Configuration
 {
     /// <summary>
-    /// The app's settings: the appSettings of App.config beside this assembly
+    /// The app's settings: the appSettings of app.config beside this assembly
     /// (&lt;appSettings&gt;&lt;add key="..." value="..."/&gt;&lt;/appSettings&gt;).
     /// </summary>
     public static class AppConfig
@@ -33,7 +33,7 @@ namespace ZenroLin.Mobile.Configuration
                     if (_config == null)
                     {
                         _config = new Dictionary<string, string>();
-                        var file = Path.Combine(Path.GetDirectoryName(typeof(AppConfig).Assembly.ManifestModule.FullyQualifiedName), "App.config");
+                        var file = Path.Combine(Path.GetDirectoryName(typeof(AppConfig).Assembly.ManifestModule.FullyQualifiedName), "app.config");
                         if (File.Exists(file))
                         {
                             foreach (var element in XDocument.Load(file).Root.Element("appSettings").Elements("add").ToList())
