@@ -158,6 +158,8 @@ namespace ZenroLin.Mobile.Tests
             notification.StateManager.EnableResumeChange = true;
             notification.KeyboardManager.EnablePowerKeyNotification = true;
             notification.KeyboardManager.EnableCapLockNotification = true;
+            notification.KeyboardManager.EnableNumLockNotification = true;
+            SystemNotification.SetNumlockKeyState(false);
             notification.BatteryManager.BatteryChanged += (s, e) =>
                 events.Add(e.ACLineStatus + " " + e.Battery.State + " " + e.Battery.LifePercent);
             notification.StateManager.StateChanged += (s, e) => events.Add(e.CurrentState.ToString());
@@ -184,6 +186,14 @@ namespace ZenroLin.Mobile.Tests
                 Assert.Equal("CapLockOn", Await(events));
                 SystemNotification.SetCapslockKeyState(false);
                 Assert.Equal("CapLockOff", Await(events));
+                // One event per toggle: the rest would be left in the queue (checked after Dispose).
+                for (int i = 0; i < 20; i++)
+                {
+                    SystemNotification.SetNumlockKeyState(true);
+                    Assert.Equal("NumLockOn", Await(events));
+                    SystemNotification.SetNumlockKeyState(false);
+                    Assert.Equal("NumLockOff", Await(events));
+                }
             }
             finally
             {

@@ -138,5 +138,37 @@ namespace ZenroLin.Mobile.Tests
             Assert.Equal(seen, previews.Count);
             Assert.All(previews, e => Assert.Equal(ImageAssembly.ResultCodes.ErrorInvalidDIB, e.ImageException.ResultCode));
         }
+
+        [Fact]
+        public void A_program_showing_the_control_ends_after_its_form_closes()
+        {
+            // Off Windows CE the control never disposes its HotKey window; the program must end all the same.
+            string source = Path.Combine(dir, "ShowControl.cs");
+            string exe = Path.Combine(Issue2Programs.Bin, "Issue5ShowControl.exe");
+            File.WriteAllText(source, "class P { static void Main() { var f = new System.Windows.Forms.Form(); " +
+                "f.Controls.Add(new MiveRix.Embedded.Imaging.ImagingUserControl()); f.Shown += (s, e) => f.Close(); " +
+                "System.Windows.Forms.Application.Run(f); } }");
+            try
+            {
+                Assert.Equal(0, Run("mcs", "-r:ZenroLin.Mobile.Library.dll -r:System.Windows.Forms -r:System.Drawing -out:\"" + exe + "\" \"" + source + "\"", 60000));
+                Assert.Equal(0, Run("mono", "\"" + exe + "\"", 30000));
+            }
+            finally
+            {
+                File.Delete(exe);
+            }
+        }
+
+        private static int Run(string file, string arguments, int timeout)
+        {
+            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments)
+                   { UseShellExecute = false, WorkingDirectory = Issue2Programs.Bin }))
+            {
+                if (process.WaitForExit(timeout))
+                    return process.ExitCode;
+                process.Kill();
+                return -1;
+            }
+        }
     }
 }

@@ -39,6 +39,8 @@ namespace Microsoft.WindowsCE.Forms
         {
             hwnd = CreateWindowExW(0, "#NETCF_AGL_MSGWND_", "", 0, 0, 0, 0, 0, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
             context = SynchronizationContext.Current;
+            // Mono waits at exit for the pump blocked in GetMessageW: destroying the window ends it.
+            AppDomain.CurrentDomain.ProcessExit += delegate { Dispose(); };
             Thread pump = new Thread(Pump);
             pump.IsBackground = true;
             pump.Start();

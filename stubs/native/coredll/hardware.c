@@ -301,11 +301,12 @@ int StandInKeyboardHook(intptr_t hwnd, int32_t id, uint32_t vk, int add)
     return 0;
 }
 
+/* Resets the event being left before setting the other, so a waiter never sees both set. */
 static void lock_key(const char *on, const char *off)
 {
     int was_on = sync_named_event_state(on) == 1;
-    sync_named_event(on, was_on ? 2 : 3);
-    sync_named_event(off, was_on ? 3 : 2);
+    sync_named_event(was_on ? on : off, 2);
+    sync_named_event(was_on ? off : on, 3);
 }
 
 void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, intptr_t extra)
