@@ -150,24 +150,19 @@ namespace ZenroLin.Mobile.Tests
                 "System.Windows.Forms.Application.Run(f); } }");
             try
             {
-                Assert.Equal(0, Run("mcs", "-r:ZenroLin.Mobile.Library.dll -r:System.Windows.Forms -r:System.Drawing -out:\"" + exe + "\" \"" + source + "\"", 60000));
-                Assert.Equal(0, Run("mono", "\"" + exe + "\"", 30000));
+                Issue2Programs.Mono("mcs", "-r:ZenroLin.Mobile.Library.dll -r:System.Windows.Forms -r:System.Drawing -out:\"" + exe + "\" \"" + source + "\"");
+                using (var program = Issue2Programs.Start("mono", "\"" + exe + "\"", null, null))
+                {
+                    bool ended = program.WaitForExit(30000);
+                    if (!ended)
+                        program.Kill();
+                    Assert.True(ended, "the program did not end after its form closed");
+                    Assert.Equal(0, program.ExitCode);
+                }
             }
             finally
             {
                 File.Delete(exe);
-            }
-        }
-
-        private static int Run(string file, string arguments, int timeout)
-        {
-            using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments)
-                   { UseShellExecute = false, WorkingDirectory = Issue2Programs.Bin }))
-            {
-                if (process.WaitForExit(timeout))
-                    return process.ExitCode;
-                process.Kill();
-                return -1;
             }
         }
     }
