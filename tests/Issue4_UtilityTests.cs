@@ -230,6 +230,61 @@ namespace ZenroLin.Mobile.Tests
         }
 
         [Fact]
+        public void SystemNotification_keeps_working_after_a_second_Start_a_handler_error_and_a_Stop_while_busy()
+        {
+            SystemNotification notification = new SystemNotification();
+            BlockingCollection<string> events = new BlockingCollection<string>();
+            ManualResetEvent release = new ManualResetEvent(false);
+            bool fail = false, hold = false;
+            Thread worker = null;
+            notification.StateManager.EnableSuspendTransitionChange = true;
+            notification.StateManager.StateChanged += (s, e) =>
+            {
+                // Read first, so each call acts on what the test set before its event.
+                bool failNow = fail, holdNow = hold;
+                events.Add(e.CurrentState.ToString());
+                if (holdNow)
+                    release.WaitOne();
+                if (failNow)
+                    throw new InvalidOperationException("handler failed");
+            };
+            notification.NotificationError += (s, e) => events.Add("error " + e.Message);
+            notification.Start();
+            try
+            {
+                StandInPowerBroadcast(0x01, (uint)SystemNotification.PowerState.Suspend);
+                Assert.Equal("Suspend", Await(events));
+                notification.Start();
+                StandInPowerBroadcast(0x01, (uint)SystemNotification.PowerState.Suspend);
+                Assert.Equal("Suspend", Await(events));
+
+                // The worker ends through the handler's error; Start monitors again.
+                fail = true;
+                StandInPowerBroadcast(0x01, (uint)SystemNotification.PowerState.Suspend);
+                Assert.Equal("Suspend", Await(events));
+                Assert.Equal("error handler failed", Await(events));
+                fail = false;
+                notification.Start();
+                StandInPowerBroadcast(0x01, (uint)SystemNotification.PowerState.Suspend);
+                Assert.Equal("Suspend", Await(events));
+
+                // Stop while the worker is still in a handler: it parks, and Dispose ends it.
+                worker = (Thread)typeof(SystemNotification)
+                    .GetField("workerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notification);
+                hold = true;
+                StandInPowerBroadcast(0x01, (uint)SystemNotification.PowerState.Suspend);
+                Assert.Equal("Suspend", Await(events));
+                notification.Stop();
+            }
+            finally
+            {
+                release.Set();
+                notification.Dispose();
+            }
+            Assert.True(worker.Join(5000), "the notification thread still runs after Stop and Dispose");
+        }
+
+        [Fact]
         public void HotKey_reports_one_KeyDown_per_press_and_a_KeyUp_on_release()
         {
             HotKey hotKey = new HotKey();

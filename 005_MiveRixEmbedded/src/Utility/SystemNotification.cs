@@ -514,8 +514,8 @@ namespace MiveRix.Embedded.Utility
                     // array's lower bound.
                     int objPos = sysWaitForMultipleObjects(WaitOnStopOrEventNotificationPtr.Length, WaitOnStopOrEventNotificationPtr, false, UInt32.MaxValue); 
                     // WaitForMultipleObjects returns WAIT_OBJECT_0 plus the index of the signalled
-                    // handle. Index 2 (start) and index 3 (message queue) fall to the default case
-                    // here. Index 3 is handled after the switch.
+                    // handle. Index 3 (message queue) falls to the default case here and is
+                    // handled after the switch.
                     switch (objPos)
                     {
                         case (WAIT_OBJECT + 0):  // Kill Thread
@@ -541,6 +541,11 @@ namespace MiveRix.Embedded.Utility
                             // reset. Without this reset the outer wait would return index 1 again
                             // at once and park the thread a second time.
                             ResetEvent(PtrStopTheThread);
+                            break;
+                        // A Start while the worker runs unparked only needs its manual-reset
+                        // event cleared, or every wait would return index 2 again at once.
+                        case (WAIT_OBJECT + 2):  // Start Thread
+                            ResetEvent(PtrStartTheThread);
                             break;
                         case (WAIT_OBJECT + 4):  // Power Key pressed
                             if (KeyboardManager.EnablePowerKeyNotification)
@@ -859,7 +864,6 @@ namespace MiveRix.Embedded.Utility
                 if (KeyboardManager.EnablePowerKeyNotification)
                     ResetEvent(PtrPowerKeyLockoutEvent);
 
-                sysCloseMsgQueue(PtrRequestPowerNotify);
                 sysCloseMsgQueue(MsgQPtr);
                 sysCloseHandle(PtrPowerKeyNotifyEvent);
                 sysCloseHandle(PtrBackLightOnNotifyEvent);
@@ -872,6 +876,10 @@ namespace MiveRix.Embedded.Utility
                 sysCloseHandle(PtrStopTheThread);
                 sysCloseHandle(PtrStartTheThread);
                 sysCloseHandle(PtrKillTheThread);
+                // Cleared so that the next Start builds a new worker and queue instead of
+                // signalling the handles closed here.
+                workerThread = null;
+                MsgQPtr = IntPtr.Zero;
             }
             catch
             {
@@ -1067,15 +1075,14 @@ namespace MiveRix.Embedded.Utility
                 // the workerThread was created already or not.  Then we set the appropriate handle.
                 if (PtrStartTheThread != IntPtr.Zero && workerThread != null)
                 {
-                    // Ensure we have a valid message queue pointer.
+                    // Notifications are requested again only after Stop released them; the
+                    // queue stays the same. CurrentlySelected is static and only built in the
+                    // first-start branch. A restart re-requests the same broadcast types; enable
+                    // flags changed afterwards are not re-read here.
                     if (PtrRequestPowerNotify == IntPtr.Zero)
                     {
-                        MsgQPtr = sysCreateMsgQueue(null, ref msgQOptions);
+                        PtrRequestPowerNotify = sysRequestPowerNotifications(MsgQPtr, CurrentlySelected);
                     }
-                    // CurrentlySelected is static and only built in the first-start branch. A
-                    // restart re-requests the same broadcast types; enable flags changed
-                    // afterwards are not re-read here.
-                    PtrRequestPowerNotify = sysRequestPowerNotifications(MsgQPtr, CurrentlySelected);
 
                     // Set the first event object...
                     SetEvent(PtrStartTheThread);
@@ -1136,6 +1143,10 @@ namespace MiveRix.Embedded.Utility
                     bBackLightOn = sysWaitForSingleObject(PtrBackLightOnNotifyEvent, 0) == IntPtr.Zero.ToInt32();
                     bNumLockOn = sysWaitForSingleObject(PtrNumLockOnNotifyEvent, 0) == IntPtr.Zero.ToInt32();
 
+                    // The worker's cleanup closed the queue of an earlier run.
+                    if (MsgQPtr == IntPtr.Zero)
+                        MsgQPtr = sysCreateMsgQueue(null, ref msgQOptions);
+
                     // Notifications are requested before the thread starts. Messages arriving in
                     // between are held in the queue and read on the first pass.
                     PtrRequestPowerNotify = sysRequestPowerNotifications(MsgQPtr, CurrentlySelected);
@@ -1161,14 +1172,13 @@ namespace MiveRix.Embedded.Utility
             {
                 if (PtrStartTheThread != IntPtr.Zero)
                 {
-                    // The stop event parks the worker before the queue it reads is closed.
+                    // The stop event parks the worker. The queue it reads stays open until the
+                    // worker's cleanup, since a busy worker reads and waits on it once more
+                    // before it parks.
                     SetEvent(PtrStopTheThread);
+                    // StopPowerNotifications releases the request handle. Zeroing it is what
+                    // tells the next Start to request notifications again.
                     sysStopPowerNotifications(PtrRequestPowerNotify);
-                    sysCloseMsgQueue(MsgQPtr);
-                    sysCloseHandle(MsgQPtr);
-                    sysCloseHandle(PtrRequestPowerNotify);
-                    // Zeroing this handle is what tells the next Start to create a new message
-                    // queue.
                     PtrRequestPowerNotify = IntPtr.Zero;
                 }
                 else

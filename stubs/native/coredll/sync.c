@@ -423,7 +423,9 @@ int StopPowerNotifications(intptr_t h)
 
     enter();
     if ((o = lookup(h)) && o->type == POWER_REQUEST) {
-        o->active = 0;
+        /* The request ends with its handle, as the power manager frees it here. */
+        handles[h - HANDLE_BASE] = NULL;
+        release(o);
         ok = 1;
     }
     leave();
