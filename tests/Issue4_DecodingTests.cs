@@ -195,5 +195,12 @@ namespace ZenroLin.Mobile.Tests
                 decoder.ConfigureFromExm(ref configured, exm, ExmDecodeSection.Property));
             Assert.Equal("'Brightness' is NOT a Valid Decode SDK Property", e.Message);
         }
+
+        [Fact]
+        public void Disposing_a_DeviceHardwareAssembly_that_connected_nothing_leaves_the_decoder_connected()
+        {
+            new DeviceHardwareAssembly().Dispose();
+            decoder.LinearRange = 4;
+        }
     }
 }

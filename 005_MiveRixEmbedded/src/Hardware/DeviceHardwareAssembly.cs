@@ -14,6 +14,7 @@ namespace MiveRix.Embedded.Hardware
         public Sound Sound;
         public Device Device;
         private bool disposed;
+        private bool connected;
 
         [DllImport("Decoder.dll", EntryPoint = "decConnect", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern int hhpdecConnect();
@@ -39,6 +40,7 @@ namespace MiveRix.Embedded.Hardware
                         int rc = hhpdecConnect();
                         if (rc != 0)
                             throw new Exception(@"Error Invoking Decoder.decConnect : RC=" + rc);
+                        connected = true;
                     }
                     catch (PlatformNotSupportedException)
                     {
@@ -54,11 +56,11 @@ namespace MiveRix.Embedded.Hardware
 
         public void Dispose() 
         { 
-            // Disconnect is called on every Dispose, including repeated calls, because it sits
-            // outside the disposed check.
             Dispose(true);
-            //Disconnect decoding dll engine.
-            lanletixDisconnect();
+            //Disconnect decoding dll engine, once, and only if the constructor connected it.
+            if (connected)
+                lanletixDisconnect();
+            connected = false;
             // Use SupressFinalize in case a subclass 
             // of this type implements a finalizer. 
             GC.SuppressFinalize(this); 
