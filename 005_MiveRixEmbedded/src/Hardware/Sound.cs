@@ -229,6 +229,10 @@ namespace MiveRix.Embedded.Hardware
                     }
                     else
                     {
+                        // The beeper opened by SetSoundSource is released before failing, so the
+                        // caller's fallback Sound can open it.
+                        sysCloseHandle(oBeeperHandle);
+                        oBeeperHandle = IntPtr.Zero;
                         throw new PlatformNotSupportedException("Device Does Not Have Speaker Support");
                     }
                 }
@@ -264,6 +268,10 @@ namespace MiveRix.Embedded.Hardware
                     }
                     else
                     {
+                        // The beeper opened by SetSoundSource is released before failing, so the
+                        // caller's fallback Sound can open it.
+                        sysCloseHandle(oBeeperHandle);
+                        oBeeperHandle = IntPtr.Zero;
                         throw new PlatformNotSupportedException("Device Does Not Have Speaker Support");
                     }
                 }
@@ -281,9 +289,9 @@ namespace MiveRix.Embedded.Hardware
         /// </summary>
         ~Sound()
         {
-            // Only the invalid-handle value -1 is excluded; on a speaker device the handle is
-            // still IntPtr.Zero, and that value is passed to CloseHandle here.
-            if (oBeeperHandle != (IntPtr)(-1))
+            // Only a beeper handle that was opened is closed: it stays IntPtr.Zero on a speaker
+            // device and off Windows CE, and is -1 when the open failed.
+            if (oBeeperHandle != (IntPtr)(-1) && oBeeperHandle != IntPtr.Zero)
             {
                 sysCloseHandle(oBeeperHandle);
             }
@@ -441,7 +449,8 @@ namespace MiveRix.Embedded.Hardware
                                     break;
                             }
                             // The beeper is opened with zero access and no sharing; the handle is
-                            // kept for the life of the object and is closed only in the finalizer.
+                            // kept for the life of the object and is closed only in the finalizer
+                            // (or by a constructor that then refuses the beeper device).
                             oBeeperHandle = sysCreateFileW(m_BeeperAddress, 0, 0, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
                             // CreateFile signals failure with INVALID_HANDLE_VALUE (-1), not zero.
                             if (oBeeperHandle == (IntPtr)(-1))
