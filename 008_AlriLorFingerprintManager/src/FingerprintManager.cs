@@ -34,11 +34,12 @@ namespace AlriLor.FingerprintManager
 
 					//Convert IMage to RAW
 					byte[] sourceImage = new byte[0];
+					int rawWidth, rawHeight;
 					DateTime extractionStart = DateTime.Now;
 					// Raw conversion runs whenever either template flag is set, even with no
 					// template callback. If it fails, both templates are skipped but the image is
 					// still forwarded.
-					createTemplate = (innovEngine.ImageGetRaw(image, out sourceImage, width, height) == Innovatrics.Innovatrics.consts.ErrorCodes.IENGINE_E_NOERROR);
+					createTemplate = (innovEngine.ImageGetRaw(image, out sourceImage, out rawWidth, out rawHeight) == Innovatrics.Innovatrics.consts.ErrorCodes.IENGINE_E_NOERROR);
 					DateTime extractionEnd = DateTime.Now;
 					//To time of converting ot raw image
 					TimeSpan imgExtractionTime = extractionEnd - extractionStart;
@@ -48,7 +49,7 @@ namespace AlriLor.FingerprintManager
 					{
 						DateTime tempOpStart = DateTime.Now;
 						byte[] theTemplate = new byte[0];
-						Innovatrics.Innovatrics.consts.ErrorCodes res = innovEngine.ImageGetTemplate(Innovatrics.Innovatrics.consts.IENGINE_TEMPLATE_FORMAT.FORMAT_ANSI, sourceImage, width, height, out theTemplate);
+						Innovatrics.Innovatrics.consts.ErrorCodes res = innovEngine.ImageGetTemplate(Innovatrics.Innovatrics.consts.IENGINE_TEMPLATE_FORMAT.FORMAT_ANSI, sourceImage, rawWidth, rawHeight, out theTemplate);
 
 						if (res == Innovatrics.Innovatrics.consts.ErrorCodes.IENGINE_E_NOERROR)
 						{
@@ -75,7 +76,7 @@ namespace AlriLor.FingerprintManager
 					{
 						DateTime temopStart = DateTime.Now;
 						byte[] theTemplate = new byte[0];
-						Innovatrics.Innovatrics.consts.ErrorCodes res = innovEngine.ImageGetTemplate(Innovatrics.Innovatrics.consts.IENGINE_TEMPLATE_FORMAT.FORMAT_ISO, sourceImage, width, height, out theTemplate);
+						Innovatrics.Innovatrics.consts.ErrorCodes res = innovEngine.ImageGetTemplate(Innovatrics.Innovatrics.consts.IENGINE_TEMPLATE_FORMAT.FORMAT_ISO, sourceImage, rawWidth, rawHeight, out theTemplate);
 
 						if (res == Innovatrics.Innovatrics.consts.ErrorCodes.IENGINE_E_NOERROR)
 						{

@@ -85,9 +85,10 @@ namespace AlriLor.FingerprintManager.Innovatrics
         }
 
         /// <summary>
-        /// Converts a BMP to the engine's raw image; output is empty on any failure.
+        /// Converts a BMP to the engine's raw image and gives its width and height; output is
+        /// empty and the sizes 0 on any failure.
         /// </summary>
-        public ErrorCodes ImageGetRaw(byte[] input, out byte[] output, int width, int height)
+        public ErrorCodes ImageGetRaw(byte[] input, out byte[] output, out int width, out int height)
         {
             output = new byte[0];
             width = 0;
@@ -120,6 +121,8 @@ namespace AlriLor.FingerprintManager.Innovatrics
                 }
 
                 output = raw;
+                width = win;
+                height = hin;
                 return ec;
             }
             catch (Exception ex)
