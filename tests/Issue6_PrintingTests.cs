@@ -117,6 +117,40 @@ namespace ZenroLin.Mobile.Tests
             Assert.Equal(IrdaPrint.ResultCodes.TimeOut, e.ResultCode);
         }
 
+        // The port has a fixed number of sockets, so each handle left open takes one for good.
+        [Fact]
+        public void Dispose_closes_the_socket_that_Open_or_ConnectPrinter_opened()
+        {
+            for (int i = 0; i < 20; i++)
+            {
+                using (IrdaPrint irda = new IrdaPrint())
+                    irda.Open();
+                using (IrdaPrint irda = new IrdaPrint())
+                    irda.ConnectPrinter(1, IrdaPrint.Service.IrLpt);
+            }
+            IrdaPrint.PrintText("after", 1, IrdaPrint.Service.IrLpt);
+            Assert.Equal("after", Printed());
+        }
+
+        [Fact]
+        public void Requests_close_their_connection_after_an_empty_reply_or_a_failed_receive()
+        {
+            File.WriteAllText(replies, "EMPTY\t\n");
+            Func<string, object>[] requests =
+            {
+                c => IrdaPrint.RequestStringData(c, 1, 100, 100, IrdaPrint.Service.IrLpt),
+                c => IrdaPrint.RequestStringData(Encoding.ASCII.GetBytes(c), c.Length, 1, 100, 100, IrdaPrint.Service.IrLpt),
+                c => IrdaPrint.RequestByteData(c, 1, 100, 100, IrdaPrint.Service.IrLpt),
+                c => IrdaPrint.RequestByteData(Encoding.ASCII.GetBytes(c), c.Length, 1, 100, 100, IrdaPrint.Service.IrLpt),
+            };
+            for (int i = 0; i < 20; i++)
+                foreach (Func<string, object> request in requests)
+                {
+                    request("EMPTY");
+                    Assert.Equal(IrdaPrint.ResultCodes.TimeOut, Assert.Throws<IrdaException>(() => request("UNKNOWN")).ResultCode);
+                }
+        }
+
         [Fact]
         public void No_device_in_range_raises_IrdaException_with_the_failing_code()
         {

@@ -438,8 +438,13 @@ namespace MiveRix.Embedded.Printing
             if (!mDisposed)
             {
                 //close unmanaged resources
-
-
+                // A handle from Open or ConnectPrinter that Close or ClosePrinter has not cleared
+                // is closed here; no exception, since this also runs from the finalizer.
+                if (mSocket.ToInt32() > 0)
+                {
+                    hhpIrDAClose(mSocket);
+                    mSocket = IntPtr.Zero;
+                }
             }
             // Set on every call, so later calls see the object as already disposed.
             mDisposed = true;
@@ -975,12 +980,13 @@ namespace MiveRix.Embedded.Printing
         /// <exception cref="IrdaException">throws exception from failed device.</exception>
         public static string RequestStringData(string command, int retry, int startTime, int intTime, Service service)
         {
+            IntPtr socket = IntPtr.Zero;
             try
             {
                 if (command == string.Empty)
                     throw new ArgumentException();
 
-                IntPtr socket = hhpPrintCEConnect(retry, Service.IrLpt);
+                socket = hhpPrintCEConnect(retry, Service.IrLpt);
 
                 // Unlike ConnectPrinter, zero also counts as a failed connection here.
                 if (socket.ToInt32() <= 0)
@@ -1003,7 +1009,6 @@ namespace MiveRix.Embedded.Printing
                     string s = string.Empty;
                     return s;
                 }
-                hhpPrintCEClose(socket);
                 // Only the received count is decoded. For example, 12 bytes received give a
                 // 12-character string even though the buffer holds 1024.
                 return Encoding.ASCII.GetString(buffer, 0, size);
@@ -1011,6 +1016,13 @@ namespace MiveRix.Embedded.Printing
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                // The connection is closed on every way out: after a reply, after an empty one,
+                // and when the send or receive fails.
+                if (socket.ToInt32() > 0)
+                    hhpPrintCEClose(socket);
             }
         }
         /// <summary>
@@ -1027,6 +1039,7 @@ namespace MiveRix.Embedded.Printing
         /// <exception cref="IrdaException">throws exception from failed device.</exception>
         public static string RequestStringData(byte[] command, int size, int retry, int startTime, int intTime, Service service)
         {
+            IntPtr socket = IntPtr.Zero;
             try
             {
                 // A null command or a size of zero or less is rejected before any connection is
@@ -1036,7 +1049,7 @@ namespace MiveRix.Embedded.Printing
                     throw new ArgumentException();
                 }
 
-                IntPtr socket = hhpPrintCEConnect(retry, Service.IrLpt);
+                socket = hhpPrintCEConnect(retry, Service.IrLpt);
 
                 if (socket.ToInt32() <= 0)
                 {
@@ -1056,12 +1069,16 @@ namespace MiveRix.Embedded.Printing
                     string s = string.Empty;
                     return s;
                 }
-                hhpPrintCEClose(socket);
                 return Encoding.ASCII.GetString(buffer, 0, recvSize);
             }
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (socket.ToInt32() > 0)
+                    hhpPrintCEClose(socket);
             }
         }
         #endregion RequestStringData
@@ -1079,12 +1096,13 @@ namespace MiveRix.Embedded.Printing
         /// <exception cref="IrdaException">throws exception from failed device.</exception>
         public static byte[] RequestByteData(string command, int retry, int startTime, int intTime, Service service)
         {
+            IntPtr socket = IntPtr.Zero;
             try
             {
                 if (command == string.Empty)
                     throw new ArgumentException();
 
-                IntPtr socket = hhpPrintCEConnect(retry, Service.IrLpt);
+                socket = hhpPrintCEConnect(retry, Service.IrLpt);
 
                 if (socket.ToInt32() <= 0)
                 {
@@ -1103,7 +1121,6 @@ namespace MiveRix.Embedded.Printing
                 {
                     return null;
                 }
-                hhpPrintCEClose(socket);
                 byte[] buf = new byte[size];
                 Array.Copy(buffer, buf, size);
                 return buf;
@@ -1111,6 +1128,11 @@ namespace MiveRix.Embedded.Printing
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (socket.ToInt32() > 0)
+                    hhpPrintCEClose(socket);
             }
         }
         /// <summary>
@@ -1127,12 +1149,13 @@ namespace MiveRix.Embedded.Printing
         /// <exception cref="IrdaException">throws exception from failed device.</exception>
         public static byte[] RequestByteData(byte[] command, int size, int retry, int startTime, int intTime, Service service)
         {
+            IntPtr socket = IntPtr.Zero;
             try
             {
                 if ((command == null) || (size <= 0))
                     throw new ArgumentException();
 
-                IntPtr socket = hhpPrintCEConnect(retry, Service.IrLpt);
+                socket = hhpPrintCEConnect(retry, Service.IrLpt);
 
                 if (socket.ToInt32() <= 0)
                 {
@@ -1151,7 +1174,6 @@ namespace MiveRix.Embedded.Printing
                 {
                     return null;
                 }
-                hhpPrintCEClose(socket);
                 byte[] buf = new byte[recvSize];
                 Array.Copy(buffer, buf, recvSize);
                 return buf;
@@ -1159,6 +1181,11 @@ namespace MiveRix.Embedded.Printing
             catch (Exception)
             {
                 throw;
+            }
+            finally
+            {
+                if (socket.ToInt32() > 0)
+                    hhpPrintCEClose(socket);
             }
         }
         #endregion RequestByteData
