@@ -219,6 +219,14 @@ namespace MiveRix.Embedded.SignatureUserControl
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // The backing bitmap, its Graphics and the signature pen belong to the control.
+                DeleteMemoryBitmap();
+                if (sg != null)
+                    sg.Dispose();
+                penSig.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -333,6 +341,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                 sg = Graphics.FromImage(sigBitmap);
                 SolidBrush solidBrush = new SolidBrush(this.BackColor);
                 sg.FillRectangle(solidBrush, 0, 0, sigBitmap.Width, sigBitmap.Height);
+                solidBrush.Dispose();
 
                 //Draw the logo FIRST so that it is on the bottom.
                 if (_LogoVisible && _Logo != null)
@@ -368,6 +377,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                 {
                     Pen penBorder = new Pen(_BorderColor, _BorderWidth);
                     sg.DrawRectangle(penBorder, 0, 0, Size.Width - 1, Size.Height - 1);
+                    penBorder.Dispose();
                 }
                 //Horiz
                 if (_HorizLineVisible == true)
@@ -401,6 +411,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                     }
 
                     sg.FillRectangle(solidBrushFG, x, y, width, height);
+                    solidBrushFG.Dispose();
                 }
 
                 //Guide
@@ -450,6 +461,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                     }
 
                     sg.DrawString(_GuideText, _GuideFont, solidbrushguide, (float)x, (float)y);
+                    solidbrushguide.Dispose();
 
                 }
 
@@ -482,6 +494,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                             break;
                     }
                     sg.DrawString(_OverlayText, this.Font, promptBrushFG, x, y);
+                    promptBrushFG.Dispose();
                 }
 
                 //Line Prompt
@@ -508,6 +521,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                             y = Height + y + TEXT_MARGIN;
                     }
                     sg.DrawString(_Prompt, _PromptFont, promptBrushFG, x, y);
+                    promptBrushFG.Dispose();
                 }
                 //Get Sig
                 if (bDrawn)
@@ -534,8 +548,11 @@ namespace MiveRix.Embedded.SignatureUserControl
                 {
                     // The flip happens after every layer is drawn, so the whole backing image is
                     // rotated 180 degrees. The Graphics is recreated on the new bitmap so later
-                    // live strokes land on it.
-                    sigBitmap = FlipImage(sigBitmap);
+                    // live strokes land on it; the unflipped bitmap and its Graphics are released.
+                    Bitmap flipped = FlipImage(sigBitmap);
+                    sg.Dispose();
+                    sigBitmap.Dispose();
+                    sigBitmap = flipped;
                     sg = Graphics.FromImage(sigBitmap);
                 }
 
@@ -688,7 +705,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                 // Marshal.SizeOf of an Int16 is 2, matching the prefix written by SaveVector.
                 byte[] byteArray = new byte[Marshal.SizeOf(System.Int16.MaxValue)];
                 f.Read(byteArray, 0, Marshal.SizeOf(System.Int16.MaxValue));
-                Int16 size = BitConverter.ToInt16(byteArray, 0);
+                UInt16 size = BitConverter.ToUInt16(byteArray, 0);
                 byte[] passArray = new byte[size];
                 f.Read(passArray, 0, size);
                 if (!SetRawData(passArray))
@@ -941,9 +958,9 @@ namespace MiveRix.Embedded.SignatureUserControl
             {
                 f = new FileStream(filename, FileMode.Create, FileAccess.Write);
                 byte[] passArray = GetRawData();
-                // The vector file is a 2-byte length prefix followed by the GetRawData bytes.
-                // LoadVector reads it back in the same order.
-                Int16 Size = (Int16)passArray.GetLength(0);
+                // The vector file is a 2-byte unsigned length prefix followed by the GetRawData
+                // bytes. LoadVector reads it back in the same order.
+                UInt16 Size = checked((UInt16)passArray.GetLength(0));
                 byte[] sigArray1 = System.BitConverter.GetBytes(Size);
                 f.Write(sigArray1, 0, 2);
                 f.Write(passArray, 0, Size);
@@ -1207,6 +1224,7 @@ namespace MiveRix.Embedded.SignatureUserControl
             {
                 _PenColor = value;
                 // penSig is rebuilt because a Pen keeps its own color and width.
+                penSig.Dispose();
                 penSig = new Pen(_PenColor, _PenWidth);
                 this.Refresh();
             }
@@ -1226,6 +1244,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                     throw (new SignatureException(SignatureException.SigResult.sigInvalidArgument, "PenWidth Value must be > 0 and <= 20"));
                 }
                 _PenWidth = value;
+                penSig.Dispose();
                 penSig = new Pen(_PenColor, _PenWidth);
                 this.Refresh();
             }
