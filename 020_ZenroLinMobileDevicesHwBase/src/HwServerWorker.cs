@@ -263,8 +263,9 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
 
         /// <summary>
         /// Receive loop. It accumulates bytes in data and extracts at most one frame per pass.
-        /// moreData forces another pass without new input after a byte is dropped, so
-        /// resynchronisation continues.
+        /// moreData forces another pass without new input after a byte is dropped or a frame is
+        /// taken, so resynchronisation continues and buffered frames are parsed. The loop ends
+        /// when the client disconnects.
         /// </summary>
         private void ThreadMain()
         {
@@ -291,14 +292,11 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             int newLen = data.Length + recLen;
                             int copyFrom = data.Length;
                             Array.Resize(ref data, newLen);
-                            // Copies buffIn.Length bytes, not recLen. The buffer was sized to
-                            // Available, and data has only recLen new slots, so if Receive
-                            // returned fewer bytes this copy throws.
-                            Array.Copy(buffIn, 0, data, copyFrom, buffIn.Length);
+                            Array.Copy(buffIn, 0, data, copyFrom, recLen);
                         }
-                        // Needs more than the 10-byte header. A frame with an empty payload
-                        // therefore waits until at least one byte of a following frame arrives.
-                        if (data.Length > 10)
+                        // Needs at least the 10-byte header, so a frame with an empty payload is
+                        // taken as soon as it is complete.
+                        if (data.Length >= 10)
                         {
                             int dataOfs = 0;
                             // Only request frames ("HWRQ") are accepted. Any other leading byte is
@@ -329,16 +327,19 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                     byte[] pktData = new byte[payLoadLength];
                                     Array.Copy(data, 10, pktData, 0, pktData.Length);
 
-                                    // Keeps whatever follows this frame so that the next frame can
-                                    // be parsed on a later pass.
+                                    // Keeps whatever follows this frame, and parses it on the next
+                                    // pass even when no new bytes arrive.
                                     byte[] data1 = new byte[data.Length - payLoadLength - 10];
                                     if (data1.Length > 0)
                                         Array.Copy(data, payLoadLength + 10, data1, 0, data1.Length);
                                     data = data1;
+                                    moreData = true;
 
                                     ProcessPacket(pktType, pktData);
 
                                 }
+                                else
+                                    moreData = false;
                                 #endregion
                             }
                         }
@@ -346,7 +347,12 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             moreData = false;
                     }
                     else
+                    {
                         moreData = false;
+                        // Readable with nothing to read: the client has closed its end.
+                        if (client.Client.Poll(0, SelectMode.SelectRead) && (client.Client.Available == 0))
+                            threadMustRun = false;
+                    }
 
                     // lastPacket is updated on every pass, not only when a frame arrives.
                     lastPacket = DateTime.Now;
@@ -369,14 +375,14 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             }
             #endregion
 
+            client.Close();
             threadRunning = false;
 
         }
 
 
        /// <summary>
-       /// Nothing clears threadMustRun for a worker, so its loop runs for the life of the process,
-       /// even after the client disconnects.
+       /// The loop runs until the client disconnects; the connection is then closed.
        /// </summary>
        private bool ThreadStart()
         {
@@ -387,6 +393,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 threadRunning = false;
                 threadMustRun = true;
                 thMain = new Thread(ThreadMain);
+                thMain.IsBackground = true;
                 thMain.Start();
             }
             catch (Exception ex)
