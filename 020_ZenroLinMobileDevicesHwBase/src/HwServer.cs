@@ -69,9 +69,8 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
         #endregion
 
         /// <summary>
-        /// Creates and starts the listener lazily. If Start throws, the field still holds the
-        /// unstarted listener, so this returns true from then on and Pending() throws on each pass,
-        /// which the loop logs.
+        /// Creates and starts the listener lazily. If Start throws, the unstarted listener is
+        /// dropped, so the next pass tries again.
         /// </summary>
         private bool ListenerCheck()
         {
@@ -85,6 +84,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             }
             catch (Exception ex)
             {
+                listener = null;
                 logger.Exception(ex, "ListenerCheck");
             }
 
@@ -104,6 +104,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 threadRunning = false;
                 threadMustRun = true;
                 thMain = new Thread(threadMain);
+                thMain.IsBackground = true;
                 thMain.Start();
             }
             catch (Exception ex)
@@ -139,6 +140,12 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                         while (threadRunning);
                     }
                     thMain = null;
+                }
+
+                if (listener != null)
+                {
+                    listener.Stop();
+                    listener = null;
                 }
             }
             catch (Exception ex)
