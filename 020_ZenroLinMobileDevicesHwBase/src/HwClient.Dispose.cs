@@ -13,13 +13,14 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
         #region IDisposable Members
 
         /// <summary>
-        /// Only stops the receive thread; the socket is not closed here.
+        /// Stops the receive thread and closes the connection.
         /// </summary>
         public void Dispose()
         {
             try
             {
                 this.ThreadStop();
+                this.ConnectionClose();
             }
             catch (Exception ex)
             {

@@ -32,6 +32,12 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 throw new System.Data.NoNullAllowedException("provider name cannot be null/empty");
             }
 
+            /// No provider name: keep the default
+            if (string.IsNullOrEmpty(cleintBaseName))
+            {
+                cleintBaseName = clientBaseExeName;
+            }
+
             /// Default name
             cleintBaseName = cleintBaseName.Trim();
             if (cleintBaseName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
@@ -97,6 +103,12 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             /// 40s wait for provider process
                             if ((DateTime.Now - dt).TotalSeconds > 40)
                             {
+                                /// No answer: not started
+                                if (peripheralProcess != null)
+                                {
+                                    peripheralProcess.Dispose();
+                                    peripheralProcess = null;
+                                }
                                 break;
                             }
                         }

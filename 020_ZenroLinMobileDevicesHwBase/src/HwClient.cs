@@ -63,15 +63,14 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
         {
             try
             {
-                // The emptiness check runs outside the lock and the dequeue runs inside it, so two
-                // threads draining at once can race here.
+                // The queue is checked again under the lock, as another thread may have emptied it.
                 while (this.packetQueue.Any())
                 {
                     pktBase pkt = null;
 
                     lock (this.packetQueue)
                     {
-                        pkt = this.packetQueue.Dequeue();
+                        pkt = this.packetQueue.Any() ? this.packetQueue.Dequeue() : null;
                     }
 
                     if ((pkt != null) && pkt is pktAction)
@@ -117,7 +116,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                     ms.Dispose();
                                 }
                             }
-                            this.OnBarcodeImagerImage(pictureCopy);
+                            if (this.OnBarcodeImagerImage != null)
+                            {
+                                this.OnBarcodeImagerImage(pictureCopy);
+                            }
                         }
                         else if (!pktAct.IsAck && pktAct.Action == ActionType.Imager && pktAct.Status == ActionStatus.Completed && pktAct.IsFileName)
                         {
@@ -125,7 +127,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             // removes padding around it.
                             var filename = Encoding.ASCII.GetString(pktAct.Payload, 0, pktAct.Payload.Length).Trim();
 
-                            this.OnImagerImage(filename);
+                            if (this.OnImagerImage != null)
+                            {
+                                this.OnImagerImage(filename);
+                            }
                         }
                     }
                     Thread.Sleep(10);
@@ -173,7 +178,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                 var newSize = buf.Length + sz2;
                                 var sourceOffset = buf.Length;
                                 Array.Resize(ref buf, newSize);
-                                Array.Copy(buf2, 0, buf, sourceOffset, buf2.Length);
+                                Array.Copy(buf2, 0, buf, sourceOffset, sz2);
                             }
 
                             //// max header + atleast some data
@@ -222,6 +227,9 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                     }
 
                                     buf = buf3;
+                                    // Parses what follows on the next pass even when no new
+                                    // bytes arrive.
+                                    skipFirstBytes = true;
 
                                     //// Decode
                                     var packetIn = PacketHelper.PacketDecode(classType, pktBuf);
