@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
+using ZenroLin.Mobile.Configuration;
+using ZenroLin.Mobile.Devices.Honeywell.Hw;
 using ZenroLin.Mobile.Devices.Hw.Base;
 using ZenroLin.Mobile.Devices.Hw.Base.packets;
 
@@ -191,6 +196,114 @@ namespace ZenroLin.Mobile.Tests
             }
         }
 
+        /// <summary>
+        /// Two requests sent together are both answered, and the service closes the connection
+        /// when the client closes its end.
+        /// </summary>
+        [Fact]
+        public void The_service_answers_requests_sent_together_and_closes_when_the_client_does()
+        {
+            Assert.True(HwClient.ServiceRun());
+            using (var tcp = new TcpClient())
+            {
+                tcp.Connect(IPAddress.Loopback, 8092);
+                var request = PacketHelper.PacketEncode(new pktProcessId(), true);
+                var stream = tcp.GetStream();
+                stream.ReadTimeout = 5000;
+                var two = new byte[request.Length * 2];
+                request.CopyTo(two, 0);
+                request.CopyTo(two, request.Length);
+                stream.Write(two, 0, two.Length);
+                for (int i = 0; i < 2; i++)
+                {
+                    var header = ReadExactly(stream, 10);
+                    Assert.Equal("HWRE", Encoding.ASCII.GetString(header, 0, 4));
+                    ReadExactly(stream, BitConverter.ToInt32(header, 6));
+                }
+
+                tcp.Client.Shutdown(SocketShutdown.Send);
+                Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+            }
+        }
+
+        /// <summary>
+        /// A server started while the port is busy takes it once it is free, and frees it when
+        /// disposed.
+        /// </summary>
+        [Fact]
+        public void A_server_takes_the_port_once_free_and_frees_it_when_disposed()
+        {
+            var busy = new TcpListener(IPAddress.Loopback, 8092);
+            busy.Start();
+            using (var frm = new frmScan())
+            {
+                var server = new HoneywellHwServer(frm);
+                try
+                {
+                    Thread.Sleep(300);
+                    busy.Stop();
+                    var pid = -1;
+                    var until = DateTime.Now.AddSeconds(5);
+                    using (var probe = new ProbeClient())
+                        while (!probe.ProcessId(out pid) && DateTime.Now < until)
+                            Thread.Sleep(100);
+                    Assert.Equal(Process.GetCurrentProcess().Id, pid);
+                }
+                finally
+                {
+                    server.Dispose();
+                }
+            }
+            Assert.True(PortFree());
+        }
+
+        /// <summary> A program that ends without disposing its server, a client connected, exits </summary>
+        [Fact]
+        public void A_program_ends_with_its_server_running_and_a_client_connected()
+        {
+            string source = Path.Combine(Path.GetTempPath(), "Issue7Server.cs");
+            string exe = Path.Combine(Issue2Programs.Bin, "Issue7Server.exe");
+            File.WriteAllText(source, "class P { static void Main() { " +
+                "new ZenroLin.Mobile.Devices.Honeywell.Hw.HoneywellHwServer(new ZenroLin.Mobile.Devices.Hw.Base.frmScan()); " +
+                "System.Threading.Thread.Sleep(1000); var c = new System.Net.Sockets.TcpClient(\"127.0.0.1\", 8092); " +
+                "System.Threading.Thread.Sleep(500); } }");
+            try
+            {
+                Issue2Programs.Mono("mcs", "-r:ZenroLin.Mobile.Library.dll -r:ZenroLin.Mobile.Devices.Honeywell.Hw.exe -r:System.Windows.Forms -out:\"" + exe + "\" \"" + source + "\"");
+                using (var program = Issue2Programs.Start("mono", "\"" + exe + "\"", null, null))
+                {
+                    bool ended = program.WaitForExit(30000);
+                    if (!ended)
+                        program.Kill();
+                    Assert.True(ended, "the program did not end");
+                    Assert.Equal(0, program.ExitCode);
+                }
+            }
+            finally
+            {
+                File.Delete(exe);
+                File.Delete(source);
+            }
+        }
+
+        /// <summary> A client made while app.config names no device assembly keeps the known service name </summary>
+        [Fact]
+        public void Without_a_device_assembly_the_known_service_name_is_kept()
+        {
+            new HwClient(string.Empty).Dispose();
+            var settings = (Dictionary<string, string>)typeof(AppConfig).GetProperty("Config", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var name = settings["DeviceAssembly"];
+            try
+            {
+                settings.Remove("DeviceAssembly");
+                Assert.True(HwClient.ServiceRun());
+            }
+            finally
+            {
+                settings["DeviceAssembly"] = name;
+            }
+        }
+
         static byte[] ReadExactly(Stream stream, int count)
         {
             var buf = new byte[count];
@@ -277,6 +390,55 @@ namespace ZenroLin.Mobile.Tests
             }
             finally
             {
+                listener.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Two results sent together both reach the callback, and a disposed client closes its
+        /// connection.
+        /// </summary>
+        [Fact]
+        public void Results_sent_together_arrive_and_a_disposed_client_disconnects()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 8092);
+            listener.Start();
+            var client = new HwClient(string.Empty);
+            try
+            {
+                var codes = new List<string>();
+                client.OnBarcode = (raw, meta) => { lock (codes) codes.Add(Encoding.ASCII.GetString(raw)); };
+                var started = Task.Run(() => client.BarcodeStartScanning());
+                using (var tcp = listener.AcceptTcpClient())
+                {
+                    var stream = tcp.GetStream();
+                    stream.ReadTimeout = 5000;
+                    var header = ReadExactly(stream, 10);
+                    var act = (pktAction)PacketHelper.PacketDecode(HwPacketType.Action, ReadExactly(stream, BitConverter.ToInt32(header, 6)));
+                    act.IsAck = true;
+                    PacketHelper.PacketSend(tcp, act, false);
+                    Assert.True(started.Result);
+
+                    var first = PacketHelper.PacketEncode(new pktAction { Action = ActionType.Barcode, Status = ActionStatus.Completed, Payload = Encoding.ASCII.GetBytes("111") }, false);
+                    var second = PacketHelper.PacketEncode(new pktAction { Action = ActionType.Barcode, Status = ActionStatus.Completed, Payload = Encoding.ASCII.GetBytes("222") }, false);
+                    var two = new byte[first.Length + second.Length];
+                    first.CopyTo(two, 0);
+                    second.CopyTo(two, first.Length);
+                    stream.Write(two, 0, two.Length);
+                    Thread.Sleep(500);
+                    lock (codes)
+                    {
+                        codes.Sort();
+                        Assert.Equal(new[] { "111", "222" }, codes);
+                    }
+
+                    client.Dispose();
+                    Assert.Equal(0, stream.Read(new byte[1], 0, 1));
+                }
+            }
+            finally
+            {
+                client.Dispose();
                 listener.Stop();
             }
         }
