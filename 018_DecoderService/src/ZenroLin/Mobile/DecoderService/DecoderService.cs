@@ -28,10 +28,10 @@ namespace ZenroLin.Mobile.DecoderService
             }
             catch (Exception ex)
             {
+                listener = null;
                 logger.Exception(ex, "ListenerCheck");
             }
-            // If Start throws, listener is still set, so later calls return true without retrying
-            // the bind.
+            // If Start throws, listener is cleared, so the next call tries the bind again.
             return listener != null;
         }
         private void threadMain()
@@ -67,14 +67,19 @@ namespace ZenroLin.Mobile.DecoderService
             ThreadStart();
         }
         /// <summary>
-        /// Stops accepting new clients. Workers already running are not stopped and end through
-        /// their own timeout.
+        /// Stops accepting new clients and frees the port. Workers already running are not stopped
+        /// and end through their own timeout.
         /// </summary>
         public void Stop() 
         {
             try
             {
                 ThreadStop();
+                if (listener != null)
+                {
+                    listener.Stop();
+                    listener = null;
+                }
             }
             catch (Exception ex)
             {

@@ -61,7 +61,7 @@ namespace ZenroLin.Mobile.DecoderService
         /// thread touches it.
         /// </summary>
         byte[] data = new byte[0];
-        DateTime lastPacket = DateTime.MinValue;
+        DateTime lastPacket = DateTime.Now;
         /// <summary>
         /// Parse and decode failures are logged and get no reply, so the client only sees the
         /// connection timeout.
@@ -218,7 +218,8 @@ namespace ZenroLin.Mobile.DecoderService
                             }
                         }
                         // The timeout counts from the last pass that saw data or had leftover
-                        // bytes, not from the last complete frame.
+                        // bytes (before any, from the worker's creation), not from the last
+                        // complete frame.
                         lastPacket = DateTime.Now;
                     }
                     // Idle clients are closed here, because nothing else keeps or stops a worker.
