@@ -592,6 +592,11 @@ namespace MiveRix.Embedded.Decoding
 			}
 			catch (Exception)
 			{
+				// The caller gets no object to dispose, so the message window is released here.
+				if (oAsyncMessageWindow != null)
+				{
+					oAsyncMessageWindow.Dispose();
+				}
 				throw;
 			}
 		}
@@ -1836,7 +1841,7 @@ namespace MiveRix.Embedded.Decoding
 							if (ImageSize > 0)
 							{
 								Empty = GetImageFromBuffer(
-									Local.Width * Local.Resolution, Local.Height * Local.Resolution,
+									TotalWidth, TotalHeight,
 									m_IqImageRawData);
 							}
 							Encoding encoding = Encoding.GetEncoding(CultureInfo.CurrentUICulture.TextInfo.ANSICodePage);
@@ -2111,6 +2116,7 @@ namespace MiveRix.Embedded.Decoding
 					if (oLastImage != null)
 					{
 						oLastImage.Save(imageFile, oImageFormat);
+						oLastImage.Dispose();
 					}
 					else
 					{

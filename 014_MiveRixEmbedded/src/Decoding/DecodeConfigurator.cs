@@ -219,8 +219,8 @@ namespace MiveRix.Embedded.Decoding
                                 DecodeAssembly.SetupTypes? m_Setup  = null;
                                 Boolean?            m_Enable = null;
 
-                                int m_WindowLeftX   = 0;
-                                int m_WindowTopY    = 0;
+                                int? m_WindowLeftX  = null;
+                                int? m_WindowTopY   = null;
                                 int m_WindowRightX  = 0;
                                 int m_WindowBottomY = 0;
   
@@ -266,12 +266,12 @@ namespace MiveRix.Embedded.Decoding
                                     
                                 
                                 }
-                                // A coordinate of 0 counts as not given, so all four edges must be
-                                // nonzero.
+                                // A right or bottom edge of 0 counts as not given, so both must be
+                                // nonzero; left and top may be 0.
                                 if (m_Setup == null  ||  
                                     m_Enable == null ||
-                                    m_WindowLeftX == 0 ||
-                                    m_WindowTopY == 0 ||
+                                    m_WindowLeftX == null ||
+                                    m_WindowTopY == null ||
                                     m_WindowRightX == 0 ||
                                     m_WindowBottomY == 0){
                                     throw new DecodeException("Decode Centering Window Cannot Be Set.  Not All Parameters Have Been Specified.");
@@ -281,7 +281,7 @@ namespace MiveRix.Embedded.Decoding
                                 Object[] t_Parameters    = new Object[3];
                                 t_Parameters[0] = m_Setup;
                                 t_Parameters[1] = m_Enable;
-                                DecodeAssembly.CenteringWindow m_Window = new DecodeAssembly.CenteringWindow(m_WindowLeftX, m_WindowTopY, m_WindowRightX, m_WindowBottomY);
+                                DecodeAssembly.CenteringWindow m_Window = new DecodeAssembly.CenteringWindow(m_WindowLeftX.Value, m_WindowTopY.Value, m_WindowRightX, m_WindowBottomY);
 
                                 t_Parameters[2] = m_Window;
                                 

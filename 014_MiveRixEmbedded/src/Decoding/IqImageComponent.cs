@@ -278,7 +278,9 @@ namespace MiveRix.Embedded.Decoding
             }
             set
             {
-                // The old key is not unregistered here before the new one is registered.
+                // The old key is unregistered before the new one is registered.
+                if (!Site.DesignMode)
+                    oHotKey.RegisterHotKey((int)m_ScanKey, false);
                 m_ScanKey = value;
                 if (!Site.DesignMode)
                 {
