@@ -129,5 +129,57 @@ namespace ZenroLin.Mobile.Tests
             Assert.Equal("8506150123089", dl.PersonIdentifier);
             Assert.Equal("B", dl.DL_LicenceType);
         }
+
+        [Fact]
+        public void A_request_sent_a_moment_after_connecting_is_answered()
+        {
+            Assert.True(OIDecoderClient.ServiceRun());
+            var ms = new MemoryStream();
+            new XmlSerializer(typeof(OIDecoderPacketProcessId)).Serialize(ms, new OIDecoderPacketProcessId());
+            byte[] xml = ms.ToArray(), frame = new byte[10 + xml.Length];
+            Ascii("OIRQ").CopyTo(frame, 0);
+            frame[4] = (byte)IOPacketType.DecoderProcessId;
+            BitConverter.GetBytes(xml.Length).CopyTo(frame, 6);
+            xml.CopyTo(frame, 10);
+            using (var tcp = new System.Net.Sockets.TcpClient("127.0.0.1", 8091))
+            {
+                System.Threading.Thread.Sleep(200);
+                tcp.Client.Send(frame);
+                tcp.Client.ReceiveTimeout = 10000;
+                var reply = new byte[4];
+                Assert.Equal(4, tcp.Client.Receive(reply));
+                Assert.Equal("OIRE", Encoding.ASCII.GetString(reply));
+            }
+        }
+
+        [Fact]
+        public void The_program_accepts_clients_once_its_port_is_freed()
+        {
+            var blocker = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8091);
+            blocker.Start();
+            var bindFailed = new System.Threading.ManualResetEvent(false);
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Issue2Programs.Bin, "ZenroLin.Mobile.DecoderService.exe") + "\"")
+                       { UseShellExecute = false, RedirectStandardError = true, WorkingDirectory = Issue2Programs.Bin };
+            using (var p = Process.Start(info))
+            {
+                p.ErrorDataReceived += (o, e) => { if (e.Data != null && e.Data.Contains("SocketException")) bindFailed.Set(); };
+                p.BeginErrorReadLine();
+                try
+                {
+                    Assert.True(bindFailed.WaitOne(30000));
+                    blocker.Stop();
+                    System.Threading.Thread.Sleep(1000);
+                    int pid;
+                    Assert.True(new OIDecoderClient().ProcessGetId(out pid));
+                    Assert.Equal(p.Id, pid);
+                }
+                finally
+                {
+                    blocker.Stop();
+                    p.Kill();
+                    p.WaitForExit(10000);
+                }
+            }
+        }
     }
 }
