@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Xunit;
@@ -294,6 +298,35 @@ namespace ZenroLin.Mobile.Tests
 			Assert.Equal(sameTime, File.GetLastWriteTime(Path.Combine(Issue2Programs.Bin, "Same.dll")));
 			Issue2Programs.WaitFor(() => Issue2Programs.AppStarts().Length == 1);
 			Assert.Equal("started: -autologin -a 42", Assert.Single(Issue2Programs.AppStarts()));
+		}
+
+		[Fact]
+		public void Download_ThatBreaksOff_LeavesNoFileThatTheCacheWouldTakeForAWholeOne()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/logo.png";
+			var file = Path.Combine(temp, "Cache", "logo.png");
+			// a chunked answer that breaks off inside its second chunk
+			Task.Run(() =>
+			{
+				using (var client = listener.AcceptTcpClient())
+				{
+					var stream = client.GetStream();
+					stream.Read(new byte[4096], 0, 4096);
+					var reply = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\nConnection: close\r\n\r\n4\r\nlogo\r\n10\r\nbro");
+					stream.Write(reply, 0, reply.Length);
+				}
+			});
+			try
+			{
+				Assert.Throws<Exception>(() => Config.DownloadHelper.Download(url, file));
+				Assert.False(File.Exists(file));
+			}
+			finally
+			{
+				listener.Stop();
+			}
 		}
 
 		[Fact]

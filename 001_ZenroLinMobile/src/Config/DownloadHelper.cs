@@ -13,10 +13,12 @@ namespace ZenroLin.Mobile.Config
 
         public static void Download(string url, string localFile, Action<int> progressHandler)
         {
+            WebResponse Response = null;
+            FileStream Writer = null;
             try
             {
             WebRequest WebRequest = WebRequest.Create(url);
-            WebResponse Response = WebRequest.GetResponse();
+            Response = WebRequest.GetResponse();
             Stream Stream = Response.GetResponseStream();
 
             long FileSize = Response.ContentLength;
@@ -33,7 +35,7 @@ namespace ZenroLin.Mobile.Config
                 Info.Delete();
             }
 
-            FileStream Writer = Info.Create();
+            Writer = Info.Create();
             
             if(progressHandler != null) progressHandler(1);
 
@@ -42,7 +44,7 @@ namespace ZenroLin.Mobile.Config
             while ((Bytes = Reader.Read(Buffer, 0, Buffer.Length)) > 0)
             {
                 Writer.Write(Buffer, 0, Bytes);
-                if(progressHandler != null) progressHandler(1+Convert.ToInt32(Convert.ToDouble(Writer.Position) / Convert.ToDouble(FileSize) * 98));
+                if(progressHandler != null && FileSize > 0) progressHandler(1+Convert.ToInt32(Convert.ToDouble(Writer.Position) / Convert.ToDouble(FileSize) * 98));
             }
             if(progressHandler != null) progressHandler(100);
             Writer.Close();
@@ -51,6 +53,19 @@ namespace ZenroLin.Mobile.Config
             }
             catch (Exception ex)
             {
+                // A part-written file would later be taken for a whole one
+                if (Response != null) Response.Close();
+                if (Writer != null)
+                {
+                    try
+                    {
+                        Writer.Close();
+                    }
+                    finally
+                    {
+                        File.Delete(localFile);
+                    }
+                }
                 throw new Exception("Error in DownloadHelper.Download( '" + url + "', '" + localFile + "'", ex);
             }
         }
