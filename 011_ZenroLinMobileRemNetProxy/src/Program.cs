@@ -13,12 +13,12 @@ namespace ZenroLin.Mobile.RemNetProxy
             // if it doesn't contain -RASERROR param we will start RemNet exe
             if (args.Where(a => "-RASERROR".Equals(a, StringComparison.OrdinalIgnoreCase)).Count() == 0)
             {
-                // Arguments are rejoined with single spaces, so an argument that itself contains
-                // spaces is split apart, and the result always ends with one trailing space.
+                // Arguments are rejoined with single spaces; one that itself contains spaces is
+                // quoted so it stays whole. The result always ends with one trailing space.
                 string cmdArgs = "";
 
                 foreach (string sArg in args)
-                    cmdArgs += sArg + " ";
+                    cmdArgs += (sArg.Contains(" ") ? "\"" + sArg + "\"" : sArg) + " ";
 
                 System.Diagnostics.Process.Start(@"\Windows\RemNet.exe", cmdArgs);
             }
