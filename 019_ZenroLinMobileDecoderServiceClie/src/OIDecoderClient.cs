@@ -62,8 +62,8 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
                         // Reply frames start with the four bytes "OIRE"; requests use "OIRQ", so
                         // the helper's replies are told apart by the fourth byte. A buffer that
-                        // does not start with the signature loses one byte and the wait ends, so a
-                        // misaligned reply makes this call return null.
+                        // does not start with the signature loses one byte and is checked again,
+                        // so stray bytes before a reply are skipped.
                         if (rxbuf[i++] != 'O' || rxbuf[i++] != 'I' || rxbuf[i++] != 'R' || rxbuf[i++] != 'E')
                             {
                             //Wrong signature, cutting first byte
@@ -73,7 +73,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
                             rxbuf = newRxBuf;
                             timeout = true;
-                            break;
+                            continue;
                             }
 
                         IOPacketType type = 0;
@@ -169,9 +169,12 @@ namespace ZenroLin.Mobile.DecoderService.Client
                 bytes[len++] = (byte)((length >> 16) & 0xff);
                 bytes[len++] = (byte)((length >> 24) & 0xff);
 
-                // Each request opens a new loopback connection and replaces the field. WaitReply
-                // reads its reply from this same field, so sendRequest and WaitReply must be
-                // called in pairs on one instance.
+                // Each request closes the previous connection, opens a new loopback one and
+                // replaces the field. WaitReply reads its reply from this same field, so
+                // sendRequest and WaitReply must be called in pairs on one instance.
+                if (client != null)
+                    client.Close();
+
                 client = new TcpClient();
                 client.Connect(new IPEndPoint(new IPAddress(new Byte[] { 127, 0, 0, 1 }), serverPort));
 
@@ -241,7 +244,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
             if (!File.Exists(fileName))
                 return false;
             
-            FileStream vs = new FileStream (fileName, FileMode.Open);
+            FileStream vs = new FileStream (fileName, FileMode.Open, FileAccess.Read);
             
             byte[] bytes = new byte[vs.Length];
 
@@ -376,6 +379,8 @@ namespace ZenroLin.Mobile.DecoderService.Client
                             if ((DateTime.Now - start).TotalSeconds > 40)
                                 break;
                             }
+
+                        c.Dispose ();
                         }
                     catch (Exception x) 
                         {
@@ -399,6 +404,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
                 OIDecoderClient c = new OIDecoderClient();
                 int pId = 0;
                 bool result = c.ProcessGetId(out pId);
+                c.Dispose();
                 
                 if (result)
                     {                
@@ -415,6 +421,8 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
             if (!client.ProcessGetId(out processId))
                 return startServer ();
+
+            client.Dispose();
 
             if (decoderProcess.HasExited)
                 {
