@@ -256,5 +256,19 @@ namespace ZenroLin.Mobile.Tests
                 hotKey.Dispose();
             }
         }
+
+        [DllImport("KernelLib.dll")]
+        private static extern bool UnregisterKeyboardHook(IntPtr hwnd, int id);
+
+        [Fact]
+        public void HotKey_Dispose_releases_its_keyboard_hook()
+        {
+            HotKey hotKey = new HotKey();
+            hotKey.RegisterHotKey(42, true);
+            object window = typeof(HotKey).GetField("oAsyncMessageWindow", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hotKey);
+            IntPtr hwnd = (IntPtr)window.GetType().GetProperty("Hwnd").GetValue(window, null);
+            hotKey.Dispose();
+            Assert.False(UnregisterKeyboardHook(hwnd, 0), "the hook outlived its window");
+        }
     }
 }

@@ -198,9 +198,10 @@ namespace MiveRix.Embedded.Utility
             try
             {
                 // The message window is managed, so it is disposed only on an explicit Dispose and
-                // not from the finalizer.
+                // not from the finalizer. Its keyboard hook is released first.
                 if (Disposing == true)
                 {
+                    lanletixUnregisterKeyboardHook(this.oAsyncMessageWindow.Hwnd, 0);
                     this.oAsyncMessageWindow.Dispose();
                 }
             }
@@ -227,13 +228,12 @@ namespace MiveRix.Embedded.Utility
                 {
                     // Every message other than WM_HOTKEY is ignored.
                     case WM_HOTKEY:
-                        // Only an exact -1 or 0 from GetAsyncKeyState is acted on; any other
-                        // return leaves the state unchanged and raises nothing.
-                        switch (sysGetAsyncKeyState(this.m_ScanKey))
+                        // GetAsyncKeyState sets the high bit of its result while the key is down,
+                        // so a negative value reads as -1 (down) and any other as 0 (up).
+                        switch (sysGetAsyncKeyState(this.m_ScanKey) < 0 ? -1 : 0)
                         {
                          
-                            // -1 has every bit set, including the high bit that marks the key as
-                            // currently down.
+                            // The key is currently down.
                             case -1:
                                 // Repeated hotkey messages while the key is held return here, so
                                 // one press raises exactly one KeyDown.

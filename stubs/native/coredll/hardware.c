@@ -331,10 +331,10 @@ void keybd_event(uint8_t vk, uint8_t scan, uint32_t flags, intptr_t extra)
             window_post(hooks[i].hwnd, WM_HOTKEY, hooks[i].id, (intptr_t)vk << 16);
 }
 
-/* As this device's keyboard driver reports it: every bit set while the key is down, else 0. */
+/* As GetAsyncKeyState reports it: the high bit (0x8000) set while the key is down, else 0. */
 int16_t GetAsyncKeyState(int32_t vk)
 {
-    return (vk >= 0 && vk < 256 && key_down[vk]) ? -1 : 0;
+    return (vk >= 0 && vk < 256 && key_down[vk]) ? (int16_t)0x8000 : 0;
 }
 
 __attribute__((constructor)) static void keyboard_driver_start(void)
