@@ -124,10 +124,9 @@ namespace MiveRix.Embedded.Imaging
         {
             get
             {
-                // Each read asks the native decoder again for the text of m_ResultCode, so the
-                // text passed to a constructor is not what this property returns. Exceptions built
-                // without a result code report the text for ResultCodes.Initialize.
-                return DecodeResultToString(m_ResultCode);
+                // Each read asks the native decoder again for the text of m_ResultCode. Exceptions
+                // built without a result code keep the text passed to their constructor.
+                return (m_ResultCode == ImageAssembly.ResultCodes.Initialize) ? base.Message : DecodeResultToString(m_ResultCode);
             }
         }
 
