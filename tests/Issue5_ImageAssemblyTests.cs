@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using MiveRix.Embedded.Imaging;
 using Xunit;
 
@@ -176,6 +178,19 @@ namespace ZenroLin.Mobile.Tests
             Assert.Equal(ImageAssembly.ResultCodes.Success, full.ResultCode);
             Assert.Equal(new Size(640, 480), full.Image.Size);
             Assert.Equal(8, ia.GetImageBitCount());
+            Assert.Equal(ImageAssembly.ColorDepth.Color_256, ia.GetImageColorDepth());
+        }
+
+        [DllImport("imgapi.dll")]
+        private static extern ImageAssembly.ResultCodes imgHDIBIsValid(IntPtr hDIB);
+
+        [Fact]
+        public void Dispose_releases_the_image_buffer()
+        {
+            ia.LoadFile(MakePng(), ImageAssembly.ImageFormats.Png);
+            IntPtr buffer = (IntPtr)typeof(ImageAssembly).GetField("hDIB", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ia);
+            ia.Dispose();
+            Assert.Equal(ImageAssembly.ResultCodes.ErrorInvalidDIB, imgHDIBIsValid(buffer));
         }
 
         [Fact]

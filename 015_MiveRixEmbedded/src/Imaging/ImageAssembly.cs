@@ -527,6 +527,12 @@ namespace MiveRix.Embedded.Imaging
                 // again.
                 this.Disconnect();
                 InitializeImager();
+
+                // Disconnect leaves mIsCapturing set, so a running stream is started again.
+                if (Capturing)
+                {
+                    ImageAssembly.LastImageResult(lanletixStartCapture());
+                }
             }
             catch(Exception exL)
             {
@@ -545,8 +551,8 @@ namespace MiveRix.Embedded.Imaging
                 if(this.Capturing)
                 {
                     // The native stop is called directly rather than through the Capturing setter,
-                    // so mIsCapturing keeps its value. The resolution setters rely on this to
-                    // restart a running capture after re-initializing.
+                    // so mIsCapturing keeps its value. Connect, Profile and the resolution setters
+                    // rely on this to restart a running capture after re-initializing.
                     ImageAssembly.LastImageResult(lanletixStopCapture());
                 }
 
@@ -596,8 +602,8 @@ namespace MiveRix.Embedded.Imaging
         {
             try
             {
-                // On the finalizer path nothing is released. The imager and the event images are
-                // released only through Dispose().
+                // The imager and the event images are released only through Dispose(). The
+                // native image buffer is released on both paths.
                 if(Disposing)
                 {
                     this.Disconnect();
@@ -611,6 +617,9 @@ namespace MiveRix.Embedded.Imaging
                         oEventArgsPreviewImage.Dispose();
                     }
                 }
+
+                lanletixUnloadHDIB(hDIB);
+                hDIB = IntPtr.Zero;
             }
             catch(Exception exL)
             {
@@ -1188,9 +1197,13 @@ namespace MiveRix.Embedded.Imaging
 		{
             try
             {
-                // The native result is cast without checking, so a result that matches no member
-                // comes back as an undefined ColorDepth value.
-                return (ColorDepth)lanletixNumColors(hDIB);
+                // The native result is a number of colours (2, 16, 256); ColorDepth counts bits
+                // per pixel (1, 4, 8), so the count is turned into its power of two.
+                int colors = lanletixNumColors(hDIB);
+                int bits = 0;
+                while ((1L << bits) < colors)
+                    bits++;
+                return (ColorDepth)bits;
             }
             catch(Exception exL)
             {
@@ -1777,12 +1790,16 @@ namespace MiveRix.Embedded.Imaging
                 {
                     mProfile = value;
 
-                    // The imager is uninitialized directly rather than through Disconnect. Unlike
-                    // the resolution setters, this neither stops a running capture first nor
-                    // restarts it afterwards.
-                    ImageAssembly.LastImageResult(lanletixUninitCamera());
+                    // As in the resolution setters, a running capture is stopped before the
+                    // imager is uninitialized and started again afterwards.
+                    Disconnect();
 
                     InitializeImager();
+
+                    if (Capturing)
+                    {
+                        ImageAssembly.LastImageResult(lanletixStartCapture());
+                    }
                 }
                 catch(Exception)
                 {

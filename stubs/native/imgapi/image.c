@@ -223,11 +223,12 @@ int imgBitCount(void *hDIB)
     return d ? d->bits : 0;
 }
 
-/* The colour depth as ImageAssembly.ColorDepth counts it: 1, 4 or 8 for 2, 16 or 256 grey levels,
- * 24 for colour; 0 for no image. */
+/* The number of colours of a palette image: 2, 16 or 256 for 1, 4 or 8 bits; 0 for 24-bit colour
+ * (no palette) and for no image. */
 int imgNumColors(void *hDIB)
 {
-    return imgBitCount(hDIB);
+    int bits = imgBitCount(hDIB);
+    return bits > 0 && bits <= 8 ? 1 << bits : 0;
 }
 
 static void *load(const WCHAR *name, uint32_t raw)
