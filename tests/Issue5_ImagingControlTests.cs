@@ -4,9 +4,11 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using MiveRix.Embedded.Imaging;
+using MiveRix.Embedded.Utility;
 using Xunit;
 
 namespace ZenroLin.Mobile.Tests
@@ -111,7 +113,8 @@ namespace ZenroLin.Mobile.Tests
         public void LoadFile_with_scrollbars_shown_refuses_only_a_24_bit_bitmap()
         {
             Show(true);
-            Assert.Throws<ImageException>(() => control.LoadFile(MakeFile("c24.bmp", PixelFormat.Format24bppRgb, ImageFormat.Bmp), ImageAssembly.ImageFormats.Bmp));
+            ImageException refused = Assert.Throws<ImageException>(() => control.LoadFile(MakeFile("c24.bmp", PixelFormat.Format24bppRgb, ImageFormat.Bmp), ImageAssembly.ImageFormats.Bmp));
+            Assert.Contains("24 bit BMP", refused.Message);
 
             control.LoadFile(MakeFile("c8.png", PixelFormat.Format24bppRgb, ImageFormat.Png), ImageAssembly.ImageFormats.Png);
             control.SetImageColorDepth(ImageAssembly.ColorDepth.Color_256); // off the device: no conversion
@@ -119,6 +122,45 @@ namespace ZenroLin.Mobile.Tests
             control.SaveFile(Path.Combine(dir, "c4.bmp"), ImageAssembly.ImageFormats.Bmp, 0);
             control.LoadFile(Path.Combine(dir, "c4.bmp"), ImageAssembly.ImageFormats.Bmp);
             Assert.Equal(4, control.GetImageBitCount());
+        }
+
+        [Fact]
+        public void Scaling_a_loaded_image_zooms_within_its_new_size()
+        {
+            Show(false);
+            control.ZoomReset(); // before any image: nothing to size yet
+            control.LoadFile(MakeFile("s.png", PixelFormat.Format24bppRgb, ImageFormat.Png), ImageAssembly.ImageFormats.Png);
+            control.Scale(50);
+            control.Zoom(ImagingUserControl.Magnification.In);
+            Assert.Equal(new Size(288, 216), Field<Rectangle>("srcRect").Size); // 9/10 of 320x240
+        }
+
+        [DllImport("coredll.dll")]
+        private static extern void keybd_event(byte vk, byte scan, int flags, IntPtr extra);
+
+        [Fact]
+        public void The_trigger_key_with_scrollbars_shown_previews_then_reports_the_full_capture()
+        {
+            Show(true);
+            List<ImageAssembly.ImageEventArgs> full = new List<ImageAssembly.ImageEventArgs>();
+            control.ImageEvent += delegate(object s, ImageAssembly.ImageEventArgs e) { full.Add(e); };
+            HotKey hotKey = Field<HotKey>("oHotKey");
+            hotKey.RegisterHotKey(42, true); // as the TriggerKey setter does on the device
+            try
+            {
+                keybd_event(42, 0, 0, IntPtr.Zero);
+                Pump(200);
+                Assert.True(control.AutoCapture, "the trigger key started no preview");
+                keybd_event(42, 0, 2, IntPtr.Zero);
+                Pump(200);
+                Assert.False(control.AutoCapture);
+                // Off the device there is no capture buffer: the failed capture still reaches the host.
+                Assert.Equal(ImageAssembly.ResultCodes.ErrorInvalidDIB, Assert.Single(full).ImageException.ResultCode);
+            }
+            finally
+            {
+                hotKey.RegisterHotKey(42, false);
+            }
         }
 
         [Fact]

@@ -249,8 +249,8 @@ namespace MiveRix.Embedded.Imaging
                     {
                         if (EnableScrollbars == true)
                         {
-                            oHscroll.Value = 0;
-                            oVscroll.Value = 0;
+                            oHscroll.Value = oHscroll.Minimum;
+                            oVscroll.Value = oVscroll.Minimum;
                             oHscroll.Enabled = false;
                             oVscroll.Enabled = false;
                         }
@@ -856,13 +856,13 @@ namespace MiveRix.Embedded.Imaging
 					if((Capturing == true) || (AutoCapture == true))
 						return;
 
-					//If scrollbars are enabled, set to 0 and disable controls.
+					//If scrollbars are enabled, set to their minimum and disable controls.
 					if(EnableScrollbars == true)
 					{
 						// The view is forced back to the unzoomed, unscrolled state so the preview
 						// is shown whole during capture.
-						oHscroll.Value = 0;
-						oVscroll.Value = 0;
+						oHscroll.Value = oHscroll.Minimum;
+						oVscroll.Value = oVscroll.Minimum;
 						oHscroll.Enabled = false;
 						oVscroll.Enabled = false;
 					}
@@ -1097,23 +1097,27 @@ namespace MiveRix.Embedded.Imaging
 		{
             try
             {
-                //Set flag to determine what to paint, preview or full image.
-                bPreviewImage = false;
+                // A failed capture brings no image: the buffers, focus and zoom step stay as they were.
+                if (e.Image != null)
+                {
+                    //Set flag to determine what to paint, preview or full image.
+                    bPreviewImage = false;
 
-                //Load full image into the full image buffer.
-                this.FullImage = e.Image;
+                    //Load full image into the full image buffer.
+                    this.FullImage = e.Image;
 
-                // The focal point starts at the image centre, for example (320, 240) for 640x480.
-                // The scrollbar ranges built in RecalculateScrollBarRanges are centred on it.
-                pointOfFocus.X = this.FullImage.Width / 2;
-                pointOfFocus.Y = this.FullImage.Height / 2;
+                    // The focal point starts at the image centre, for example (320, 240) for 640x480.
+                    // The scrollbar ranges built in RecalculateScrollBarRanges are centred on it.
+                    pointOfFocus.X = this.FullImage.Width / 2;
+                    pointOfFocus.Y = this.FullImage.Height / 2;
 
-                //Set Constant Zoom value so when the Zoom variable changes you can multiply the 
-                //width by Zoom to get the new size zoomed into the image.
-                //Example, 640/(10) = 64, if zoom = 10, then 64*10 = 640, thus you can see the whole image.
-                //Example, 640/(1) = 640, if zoom = 0, then 640 * 1 = 640, thus you can only see the left most pixel.
-                ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
-                ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
+                    //Set Constant Zoom value so when the Zoom variable changes you can multiply the 
+                    //width by Zoom to get the new size zoomed into the image.
+                    //Example, 640/(10) = 64, if zoom = 10, then 64*10 = 640, thus you can see the whole image.
+                    //Example, 640/(1) = 640, if zoom = 0, then 640 * 1 = 640, thus you can only see the left most pixel.
+                    ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
+                    ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
+                }
 
                 // Subscribers are raised only after the buffer, focus and zoom step are
                 // consistent.
@@ -1137,12 +1141,16 @@ namespace MiveRix.Embedded.Imaging
 		{
 			try
 			{
-				//Recalculate source size.
-				RecalculateSourceSize();
+				//Before any full image is captured or loaded there is nothing to size.
+				if (this.FullImage != null)
+				{
+					//Recalculate source size.
+					RecalculateSourceSize();
 			
-				//Recalculate scrollbar ranges for new zoom value.
-				//Ensure the current focal point is not outside of the scrollbar ranges.
-				RecalculateScrollBarRanges();
+					//Recalculate scrollbar ranges for new zoom value.
+					//Ensure the current focal point is not outside of the scrollbar ranges.
+					RecalculateScrollBarRanges();
+				}
 
 				//If Scrollbar is defined and Zoom out is at 0, then disable.
 				//otherwise enable.
@@ -1288,11 +1296,11 @@ namespace MiveRix.Embedded.Imaging
 				//when the image is returned to its full size.  Re-adjust.
 
 				//Adjust horizontal scrollbar
-				oHscroll.Value = (pointOfFocus.X <= oHscroll.Maximum) ? pointOfFocus.X : oHscroll.Maximum;
+				pointOfFocus.X = (pointOfFocus.X <= oHscroll.Maximum) ? pointOfFocus.X : oHscroll.Maximum;
 				oHscroll.Value = (pointOfFocus.X >= oHscroll.Minimum) ? pointOfFocus.X : oHscroll.Minimum;
 
 				//Adjust vertical scrollbar
-				oVscroll.Value = (pointOfFocus.Y <= oVscroll.Maximum) ? pointOfFocus.Y : oVscroll.Maximum;
+				pointOfFocus.Y = (pointOfFocus.Y <= oVscroll.Maximum) ? pointOfFocus.Y : oVscroll.Maximum;
 				oVscroll.Value = (pointOfFocus.Y >= oVscroll.Minimum) ? pointOfFocus.Y : oVscroll.Minimum;
 
 				//Reset focus point
@@ -1465,6 +1473,12 @@ namespace MiveRix.Embedded.Imaging
 
 				//Update the fullsize buffer, to be used in scaling images.
 				FullImage = new Bitmap(Image);
+
+				//The size changed: centre the focus and take the zoom step from the new size.
+				pointOfFocus.X = this.FullImage.Width / 2;
+				pointOfFocus.Y = this.FullImage.Height / 2;
+				ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
+				ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
 			}
 			catch (Exception)
 			{
@@ -1683,6 +1697,10 @@ namespace MiveRix.Embedded.Imaging
 				ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
 				ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
 
+				//Paint shows Image, so the loaded image replaces any earlier preview.
+				bPreviewImage = false;
+				Image = new Bitmap(this.FullImage);
+
 				Refresh();
 			}
 			catch (Exception) 
@@ -1802,6 +1820,12 @@ namespace MiveRix.Embedded.Imaging
 
 				//Update the fullsize buffer, to be used in scaling images.
 				FullImage = new Bitmap(Image);
+
+				//The size changed: centre the focus and take the zoom step from the new size.
+				pointOfFocus.X = this.FullImage.Width / 2;
+				pointOfFocus.Y = this.FullImage.Height / 2;
+				ZoomWidthValue = this.FullImage.Width / (this.oTrackbar.Maximum);
+				ZoomHeightValue = this.FullImage.Height / (this.oTrackbar.Maximum);
 			}
 			catch (Exception)
 			{
