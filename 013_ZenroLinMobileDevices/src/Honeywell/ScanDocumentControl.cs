@@ -95,6 +95,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
 
                 this.pictureBox1.SizeMode = PictureBoxSizeMode.StretchImage;
                 this.pictureBox1.Image = img;
+                this.text = null;
                 pictureBox1.Refresh();
 
                 // The same relative file name is used for every capture, so each new photo
@@ -150,6 +151,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                         name = (frm as IWorkItemForm).WorkItem.Name ?? "Capture Image";
                     }
 
+                    this.initImager(true);
                     this.hwClient.BarcodeImagerStart(name);
 
                     if (ANPR && this.feedback != null)
@@ -239,8 +241,8 @@ namespace ZenroLin.Mobile.Devices.Honeywell
         {
             get
             {
-                // The Base64 text is built once from the current picture and cached; the setter
-                // ignores writes.
+                // The Base64 text is built once from the current picture and cached until the next
+                // capture; the setter ignores writes.
                 if (this.text == null)
                 {
                     if (this.pictureBox1.Image != null)
@@ -251,9 +253,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                             {
                                 this.pictureBox1.Image.Save(ms, this.ImageFormat);
                                 ms.Flush();
-                                // GetBuffer returns the whole internal buffer, which can be longer
-                                // than the written image, so trailing bytes may be encoded too.
-                                this.text = System.Convert.ToBase64String(ms.GetBuffer());
+                                this.text = System.Convert.ToBase64String(ms.ToArray());
                                 ms.Close();
                             }
                         }
@@ -364,9 +364,8 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                     }
 
 
-                    // Metadata is built from the stored fields, so after a low-confidence read it
-                    // carries the values of the last accepted plate.
-                    this.Metadata = string.Format(@"<meta ConfidenceLevel=""{0}"" ConfidenceLevelText=""{1}""  CountryCode=""{2}"" RecognitionTime=""{3}"" />", this.ConfidenceLevel, plate.ConfidenceLevel.ToString(), this.CountryCode, this.RecognitionTime);
+                    // Metadata describes the plate just read, whether or not it was accepted.
+                    this.Metadata = string.Format(@"<meta ConfidenceLevel=""{0}"" ConfidenceLevelText=""{1}""  CountryCode=""{2}"" RecognitionTime=""{3}"" />", (int)plate.ConfidenceLevel, plate.ConfidenceLevel.ToString(), plate.countryCode, plate.RecognitionTime);
 
                     // The plate is a COM object; it is released here so the decoder does not keep
                     // holding it.
@@ -460,8 +459,8 @@ namespace ZenroLin.Mobile.Devices.Honeywell
         #region IDisposable Members
 
         /// <summary>
-        /// Releases the hardware client; initImager creates a new one on the next call because the
-        /// field is set to null.
+        /// Releases the hardware client and ends the preview it served; the next button or scan key
+        /// press creates a new client through initImager because the field is set to null.
         /// </summary>
         public void DisconnectCamera()
         {
@@ -477,6 +476,7 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                 }
 
                 this.hwClient = null;
+                this.inPreview = false;
             }
         }
 
