@@ -245,14 +245,14 @@ namespace ZenroLin.Mobile.Devices {
 
             protected void initCamera(bool withRetry) {
                 try {
-                    // The client is created once per control. ServiceRun must come before the
-                    // client is constructed. The image callback is attached only after CameraStart
-                    // succeeds.
+                    // The client is created once per control, and again after DisconnectCamera.
+                    // ServiceRun must come before the client is constructed. The image callback is
+                    // attached before the first CameraStart, so a client that exists delivers images.
                     if (hwClient == null) {
                         Hw.Base.HwClient.ServiceRun();
                         hwClient = new Hw.Base.HwClient(string.Empty);
-                        hwClient.CameraStart(TimeStampImage, "Take Picture");
                         hwClient.OnImagerImage = onImage;
+                        hwClient.CameraStart(TimeStampImage, "Take Picture");
                     }
                 } catch (Exception ex) {
                     // Failures are reported, not thrown, so hwClient may stay null. Callers that
@@ -305,7 +305,7 @@ namespace ZenroLin.Mobile.Devices {
                 }
 
                 // initCamera does nothing once hwClient exists, so this call only matters if the
-                // earlier start failed before the client was created.
+                // earlier start failed before the client was created, or DisconnectCamera released it.
                 this.initCamera(true);
             }
             #endregion
@@ -328,6 +328,8 @@ namespace ZenroLin.Mobile.Devices {
                     btnTakePhoto.Text = (c_ReTakePhoto);
                     this.LoadImage();
                     btnTakePhoto.Text = (c_ReTakePhoto);
+                    text = null;
+                    isDirty = true;
 
                 } catch (Exception ex) {
                     Exceptions.ExceptionHandling.HandleException(ex);
@@ -379,15 +381,15 @@ namespace ZenroLin.Mobile.Devices {
             public override string Text {
                 get {
 
-                    // The base64 PNG is built only when no cached value exists and pcbPhoto holds
-                    // an image. After the first success the cached string is returned. If no image
-                    // is shown, the result is empty (a window caption may not be null).
-                    if ((text == null) && (pcbPhoto.Image != null)) {
+                    // The base64 PNG is built only when no cached value exists and pcbPreview holds
+                    // a captured image. Until the next capture the cached string is returned. If no
+                    // image was captured, the result is empty (a window caption may not be null).
+                    if ((text == null) && (pcbPreview.Image != null)) {
                         try {
                             System.IO.MemoryStream ms = new System.IO.MemoryStream();
 
                             using (ms) {
-                                this.pcbPhoto.Image.Save(ms, ImageFormat.Png);
+                                this.pcbPreview.Image.Save(ms, ImageFormat.Png);
                                 ms.Flush();
 
                                 text = Convert.ToBase64String(ms.ToArray());
@@ -453,6 +455,8 @@ namespace ZenroLin.Mobile.Devices {
                     } catch (System.Exception ex) {
                         Exceptions.ExceptionHandling.HandleException(ex, true);
                     }
+
+                    hwClient = null;
                 }
             }
 
