@@ -142,7 +142,10 @@ namespace ZenroLin.Mobile.Devices.Honeywell
             {
                 // The symbology flag is 1 when the device named a barcode type and 0 when it gave
                 // none.
-                this.barcodeRead(this, new BarcodeReadEventArgs(rawData, rawData.Length, -1, -1, (string.IsNullOrEmpty(barcodeType) ? 0 : 1)));
+                if (this.barcodeRead != null)
+                {
+                    this.barcodeRead(this, new BarcodeReadEventArgs(rawData, rawData.Length, -1, -1, (string.IsNullOrEmpty(barcodeType) ? 0 : 1)));
+                }
             }
             catch (Exception ex)
             {
@@ -217,8 +220,8 @@ namespace ZenroLin.Mobile.Devices.Honeywell
             }
             set
             {
-                // Unlike ScannerOn, this setter does not change scannerOn, so the getter keeps the
-                // last ScannerOn value.
+                // Like ScannerOn, this setter records the state the getter returns.
+                this.scannerOn = value;
                 if (value)
                 {
                     this.StartScanning();
