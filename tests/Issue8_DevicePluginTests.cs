@@ -300,6 +300,71 @@ namespace ZenroLin.Mobile.Tests
             }
         }
 
+        static Image FromText(string base64)
+        {
+            return Image.FromStream(new MemoryStream(Convert.FromBase64String(base64)));
+        }
+
+        [Fact]
+        public void ScanDocumentControl_Text_is_the_latest_image_alone_and_a_disconnected_control_starts_again()
+        {
+            using (var form = new Form())
+            {
+                var document = new ScanDocumentControl();
+                form.Controls.Add(document);
+                form.Show();
+                var button = Find<Button>(document, "btnTakePhoto");
+                button.PerformClick();
+
+                // A detailed picture: its JPEG outgrows the stream's first buffer.
+                var picture = new Bitmap(640, 480);
+                using (var g = Graphics.FromImage(picture))
+                    for (int i = 0; i < 640; i += 3)
+                        g.DrawLine(new Pen(Color.FromArgb(i % 256, i * 7 % 256, i * 13 % 256)), i, 0, 640 - i, 640);
+                ClientOf(document).OnBarcodeImagerImage(picture);
+                byte[] jpeg = Convert.FromBase64String(document.Text);
+                Assert.Equal(new byte[] { 0xFF, 0xD9 }, jpeg.Skip(jpeg.Length - 2));
+                ClientOf(document).OnBarcodeImagerImage(new Bitmap(160, 120));
+                Assert.Equal(160, FromText(document.Text).Width);
+
+                button.PerformClick();
+                document.DisconnectCamera();
+                button.PerformClick();
+                Assert.NotNull(ClientOf(document));
+                document.DisconnectCamera();
+            }
+        }
+
+        [Fact]
+        public void CameraControl_Text_and_IsDirty_follow_each_photo_and_a_disconnected_camera_starts_again()
+        {
+            var control = new CameraProvider().GetCameraControl();
+            using (var form = new Form())
+            {
+                form.Controls.Add((Control)control);
+                form.Show();
+                var button = Find<Button>((Control)control, "btnTakePhoto");
+                button.PerformClick();
+                HwClient client = ClientOf(control);
+                string photo = Path.GetTempFileName();
+                using (var picture = new Bitmap(64, 48))
+                    picture.Save(photo, ImageFormat.Jpeg);
+                client.OnImagerImage(photo);
+                Assert.True(((IDirty)control).IsDirty);
+                Assert.Equal(64, FromText(control.Text).Width);
+
+                control.DisconnectCamera();
+                button.PerformClick();
+                Assert.NotSame(client, ClientOf(control));
+                using (var picture = new Bitmap(32, 24))
+                    picture.Save(photo, ImageFormat.Jpeg);
+                ClientOf(control).OnImagerImage(photo);
+                Assert.Equal(32, FromText(control.Text).Width);
+                File.Delete(photo);
+                control.DisconnectCamera();
+            }
+        }
+
         [Fact]
         public void CameraControl_takes_a_photo_by_button_and_scan_key_and_shows_it()
         {
