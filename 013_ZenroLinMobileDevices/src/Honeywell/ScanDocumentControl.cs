@@ -367,9 +367,10 @@ namespace ZenroLin.Mobile.Devices.Honeywell
                     // Metadata describes the plate just read, whether or not it was accepted.
                     this.Metadata = string.Format(@"<meta ConfidenceLevel=""{0}"" ConfidenceLevelText=""{1}""  CountryCode=""{2}"" RecognitionTime=""{3}"" />", (int)plate.ConfidenceLevel, plate.ConfidenceLevel.ToString(), plate.countryCode, plate.RecognitionTime);
 
-                    // The plate is a COM object; it is released here so the decoder does not keep
-                    // holding it.
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(plate);
+                    // A plate that is a COM object is released here so the decoder does not keep
+                    // holding it; one decoded from the decoder service's reply is a plain object.
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(plate))
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(plate);
                     plate = null;
 
                     GC.Collect();
