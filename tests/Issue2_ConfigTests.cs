@@ -66,6 +66,31 @@ namespace ZenroLin.Mobile.Tests
 			}
 		}
 
+		/// <summary>Compiles a small program against bin/ with mcs, runs it and expects it to end, with 0, within 30 s.</summary>
+		public static void CompileAndRunToEnd(string name, string code, string references)
+		{
+			string source = Path.Combine(Path.GetTempPath(), name + ".cs");
+			string exe = Path.Combine(Bin, name + ".exe");
+			File.WriteAllText(source, code);
+			try
+			{
+				Mono("mcs", references + " -out:\"" + exe + "\" \"" + source + "\"");
+				using (var program = Start("mono", "\"" + exe + "\"", null, null))
+				{
+					bool ended = program.WaitForExit(30000);
+					if (!ended)
+						program.Kill();
+					Assert.True(ended, name + " did not end");
+					Assert.Equal(0, program.ExitCode);
+				}
+			}
+			finally
+			{
+				File.Delete(exe);
+				File.Delete(source);
+			}
+		}
+
 		public static string[] AppStarts()
 		{
 			return File.Exists(AppLog) ? File.ReadAllLines(AppLog) : new string[0];

@@ -185,27 +185,10 @@ namespace ZenroLin.Mobile.Tests
         public void A_program_showing_the_control_ends_after_its_form_closes()
         {
             // Off Windows CE the control never disposes its HotKey window; the program must end all the same.
-            string source = Path.Combine(dir, "ShowControl.cs");
-            string exe = Path.Combine(Issue2Programs.Bin, "Issue5ShowControl.exe");
-            File.WriteAllText(source, "class P { static void Main() { var f = new System.Windows.Forms.Form(); " +
+            Issue2Programs.CompileAndRunToEnd("Issue5ShowControl", "class P { static void Main() { var f = new System.Windows.Forms.Form(); " +
                 "f.Controls.Add(new MiveRix.Embedded.Imaging.ImagingUserControl()); f.Shown += (s, e) => f.Close(); " +
-                "System.Windows.Forms.Application.Run(f); } }");
-            try
-            {
-                Issue2Programs.Mono("mcs", "-r:ZenroLin.Mobile.Library.dll -r:System.Windows.Forms -r:System.Drawing -out:\"" + exe + "\" \"" + source + "\"");
-                using (var program = Issue2Programs.Start("mono", "\"" + exe + "\"", null, null))
-                {
-                    bool ended = program.WaitForExit(30000);
-                    if (!ended)
-                        program.Kill();
-                    Assert.True(ended, "the program did not end after its form closed");
-                    Assert.Equal(0, program.ExitCode);
-                }
-            }
-            finally
-            {
-                File.Delete(exe);
-            }
+                "System.Windows.Forms.Application.Run(f); } }",
+                "-r:ZenroLin.Mobile.Library.dll -r:System.Windows.Forms -r:System.Drawing");
         }
     }
 }

@@ -261,29 +261,11 @@ namespace ZenroLin.Mobile.Tests
         [Fact]
         public void A_program_ends_with_its_server_running_and_a_client_connected()
         {
-            string source = Path.Combine(Path.GetTempPath(), "Issue7Server.cs");
-            string exe = Path.Combine(Issue2Programs.Bin, "Issue7Server.exe");
-            File.WriteAllText(source, "class P { static void Main() { " +
+            Issue2Programs.CompileAndRunToEnd("Issue7Server", "class P { static void Main() { " +
                 "new ZenroLin.Mobile.Devices.Honeywell.Hw.HoneywellHwServer(new ZenroLin.Mobile.Devices.Hw.Base.frmScan()); " +
                 "System.Threading.Thread.Sleep(1000); var c = new System.Net.Sockets.TcpClient(\"127.0.0.1\", 8092); " +
-                "System.Threading.Thread.Sleep(500); } }");
-            try
-            {
-                Issue2Programs.Mono("mcs", "-r:ZenroLin.Mobile.Library.dll -r:ZenroLin.Mobile.Devices.Honeywell.Hw.exe -r:System.Windows.Forms -out:\"" + exe + "\" \"" + source + "\"");
-                using (var program = Issue2Programs.Start("mono", "\"" + exe + "\"", null, null))
-                {
-                    bool ended = program.WaitForExit(30000);
-                    if (!ended)
-                        program.Kill();
-                    Assert.True(ended, "the program did not end");
-                    Assert.Equal(0, program.ExitCode);
-                }
-            }
-            finally
-            {
-                File.Delete(exe);
-                File.Delete(source);
-            }
+                "System.Threading.Thread.Sleep(500); } }",
+                "-r:ZenroLin.Mobile.Library.dll -r:ZenroLin.Mobile.Devices.Honeywell.Hw.exe -r:System.Windows.Forms");
         }
 
         /// <summary> A client made while app.config names no device assembly keeps the known service name </summary>
