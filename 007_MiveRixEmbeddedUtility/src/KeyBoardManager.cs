@@ -8,6 +8,8 @@ namespace MiveRix.Embedded.Utility
 	/// </summary>
 	/// <remarks>
 	/// This class need only be instantiated one time.
+	/// Carries power, caps-lock and num-lock changes to subscribers; the enable flags only store
+	/// preferences and are not read in this class.
 	/// </remarks>
 	public partial class KeyBoardManager
 	{
