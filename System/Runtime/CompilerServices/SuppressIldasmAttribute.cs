@@ -2,6 +2,7 @@ namespace System.Runtime.CompilerServices
 {
     /// <summary>
     /// Summary for SuppressILDasmAttribute
+    /// Represents a copyright attribute to prevent or deter blind disassembly using ILDASM.
     /// </summary>
     public sealed partial class SuppressIldasmAttribute
         : Attribute
