@@ -14,6 +14,10 @@ namespace MiveRix.Embedded.Hardware
     /// The class gets instantiated during the RDT (Device Abstraction Layer )construction first loads
     /// a list of Sounds then wait To play them When instructed
     /// </summary>
+    /// <remarks>
+    /// Plays success and failure sounds. Which output is used is decided once, in the constructor,
+    /// from a value the kernel reports; only the speaker path can actually play anything here.
+    /// </remarks>
     public partial class Sound
     {
         #region P/Invoke
