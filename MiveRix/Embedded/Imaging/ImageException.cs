@@ -4,6 +4,8 @@ using System.Runtime.InteropServices;
 namespace MiveRix.Embedded.Imaging
 {
     /// <summary>
+    /// Class: ImageException
+    /// Abstract: This is the exceptions for the imaging library.
     /// Exception thrown by embedded decoder.
     /// </summary>
     /// <remarks>
