@@ -2,9 +2,6 @@ namespace VersionInfo
 {
 
 	
-	/// <summary>
-	/// Merged with 002_VersionInfo/src/VersionInfo/VersionInfoClass.cs, whose version values the library keeps.
-	/// </summary>
 	internal static partial class VersionInfoClass
 	{
 		
