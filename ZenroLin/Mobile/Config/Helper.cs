@@ -33,7 +33,7 @@ namespace ZenroLin.Mobile.Config
 
 		public static DeviceSetup.DeviceSetup GetDeviceSetup(string licenseServerUrl)
 		{
-			var service = new DeviceSetup.DeviceSetup
+			return new DeviceSetup.DeviceSetup
 				              {
 				              	AuthHeaderValue = new AuthHeader
 				              	                  {
@@ -42,7 +42,6 @@ namespace ZenroLin.Mobile.Config
 				              	                  },
 				              	Url = BaseConfig.GetLicenseServerService(licenseServerUrl)
 				              };
-			return service;
 		}
 
 		public static Version ConfigAppVersion
@@ -326,11 +325,11 @@ namespace ZenroLin.Mobile.Config
 			{
 				XElement config = XDocument.Load(configFile).Root;
 				IEnumerable<XElement> appSettings = config.Element("appSettings").Elements("add");
-				XElement x = appSettings.Where(x1 => x1.Attribute("key").Value == key).FirstOrDefault();
+				XElement setting = appSettings.Where(s => s.Attribute("key").Value == key).FirstOrDefault();
 
-				if (x != null)
+				if (setting != null)
 				{
-					ret = x.Attribute("value").Value;
+					ret = setting.Attribute("value").Value;
 				}
 			}
 
