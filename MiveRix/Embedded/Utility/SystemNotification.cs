@@ -454,7 +454,7 @@ namespace MiveRix.Embedded.Utility
 
         [DllImport("coredll.dll", EntryPoint = "keybd_event", CharSet = CharSet.Unicode, SetLastError = true)]
         // Keyboard manager methods and structures
-        private static extern void sysKeyBoadEvent([In] Byte bVk, Byte bScan, [In] Int32 dwFlags, [In, Out] ref IntPtr fpCallBack);
+        private static extern void sysKeyboardEvent([In] Byte bVk, Byte bScan, [In] Int32 dwFlags, [In, Out] ref IntPtr fpCallBack);
 
         [DllImport("coredll.dll", EntryPoint = "GetLastError", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern Int32 sysGetLastError();
@@ -561,7 +561,7 @@ namespace MiveRix.Embedded.Utility
                             bBackLightOn = !bBackLightOn;
                             if (StateManager.EnableBackLightTransitionChange)
                             {
-                                StateManager.StateChangedEventArgs stateArgs = new StateManager.StateChangedEventArgs((PowerState)((bBackLightOn) ? (int)PowerState.BackLightOn : (int)PowerState.BackLightOff));
+                                StateManager.StateChangedEventArgs stateArgs = new StateManager.StateChangedEventArgs(bBackLightOn ? PowerState.BackLightOn : PowerState.BackLightOff);
                                 StateManager.OnStateChanged(stateArgs);
                             }
                             break;
@@ -1260,9 +1260,7 @@ namespace MiveRix.Embedded.Utility
 
                 // The value is 0 to 100, or 255 when the level is unknown, so callers must handle
                 // 255 separately from a percentage.
-                int ret = stat.BatteryLifePercent;
-
-                return ret;
+                return stat.BatteryLifePercent;
             }
             catch
             {
@@ -1367,8 +1365,8 @@ namespace MiveRix.Embedded.Utility
                 // Only poll the state if we need to actually change it.
                 if (state != GetNumlockKeyState())
                 {
-                    sysKeyBoadEvent(VK_NUMLOCK, 0, 0x0, ref null_ptr);
-                    sysKeyBoadEvent(VK_NUMLOCK, 0, 0x2, ref null_ptr);
+                    sysKeyboardEvent(VK_NUMLOCK, 0, 0x0, ref null_ptr);
+                    sysKeyboardEvent(VK_NUMLOCK, 0, 0x2, ref null_ptr);
                 }
 
                 IntPtr hOnEvent = sysCreateEventW(IntPtr.Zero, true, false, "NumLockOnNotifyEvent");
@@ -1442,8 +1440,8 @@ namespace MiveRix.Embedded.Utility
                 {
                     // The key is sent down and then up (0x2, KEYEVENTF_KEYUP). Only a state change
                     // sends it, since each press toggles Caps Lock.
-                    sysKeyBoadEvent(VK_CAPITAL, 0, 0x0, ref null_ptr);
-                    sysKeyBoadEvent(VK_CAPITAL, 0, 0x2, ref null_ptr);
+                    sysKeyboardEvent(VK_CAPITAL, 0, 0x0, ref null_ptr);
+                    sysKeyboardEvent(VK_CAPITAL, 0, 0x2, ref null_ptr);
                 }
 
                 IntPtr hOnEvent = sysCreateEventW(IntPtr.Zero, true, false, "CapsLockOnNotifyEvent");

@@ -464,7 +464,7 @@ namespace MiveRix.Embedded.Utility
             try
             {
                 IntPtr hWnd = IntPtr.Zero;
-                IntPtr childHWND;
+                IntPtr siblingHWnd;
                 char[] charBuffer = new char[128];
                 int count = 0;
 
@@ -484,10 +484,10 @@ namespace MiveRix.Embedded.Utility
                 int j;
 
                 // Up to 101 siblings are scanned, each one searched down at most 5 levels of first
-                // children; childHWND restores the sibling before moving to the next one.
+                // children; siblingHWnd restores the sibling before moving to the next one.
                 for (count = 0; count <= 100; count++)
                 {
-                    childHWND = hWnd;
+                    siblingHWnd = hWnd;
                     for (j = 0; j < 5; j++)
                     {
                         WinAPI.sysGetWindowText(hWnd, charBuffer, charBuffer.Length);
@@ -500,7 +500,7 @@ namespace MiveRix.Embedded.Utility
                         hWnd = WinAPI.sysGetWindow(hWnd, WinAPI.GetWindowType.Child);
                         if (hWnd == IntPtr.Zero) break;
                     }
-                    hWnd = childHWND;
+                    hWnd = siblingHWnd;
                     hWnd = WinAPI.sysGetWindow(hWnd, WinAPI.GetWindowType.Next);
                     if (hWnd == IntPtr.Zero) break;
                 }
