@@ -74,14 +74,14 @@ namespace AlriLor.FingerprintManager
 					//Finger Print is converted to graysclale and ready convert to template
 					if (createTemplate && TemplateIso && OnIsoTemplate != null)
 					{
-						DateTime temopStart = DateTime.Now;
+						DateTime tempOpStart = DateTime.Now;
 						byte[] theTemplate = new byte[0];
 						Innovatrics.Innovatrics.consts.ErrorCodes res = innovEngine.ImageGetTemplate(Innovatrics.Innovatrics.consts.IENGINE_TEMPLATE_FORMAT.FORMAT_ISO, sourceImage, rawWidth, rawHeight, out theTemplate);
 
 						if (res == Innovatrics.Innovatrics.consts.ErrorCodes.IENGINE_E_NOERROR)
 						{
 							DateTime tempEnd = DateTime.Now;
-							IsoExtractionTime = ((tempEnd - temopStart) + imgExtractionTime);
+							IsoExtractionTime = ((tempEnd - tempOpStart) + imgExtractionTime);
 
 							try
 							{

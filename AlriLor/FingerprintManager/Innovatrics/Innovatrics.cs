@@ -154,11 +154,9 @@ namespace AlriLor.FingerprintManager.Innovatrics
                 switch (templateType)
                 {
                     case IENGINE_TEMPLATE_FORMAT.FORMAT_ANSI:
-                        var fa = iengine.__ANSI_VerifyMatch(template1, template2, maxRoration, ref score);
-                        return fa;
+                        return iengine.__ANSI_VerifyMatch(template1, template2, maxRoration, ref score);
                     case IENGINE_TEMPLATE_FORMAT.FORMAT_ISO:
-                        var fi = iengine.__ISO_VerifyMatch(template1, template2, maxRoration, ref score);
-                        return fi;
+                        return iengine.__ISO_VerifyMatch(template1, template2, maxRoration, ref score);
                     // ICS and the PLUS formats are not matched here and return BADTEMPLATE.
                     default:
                         return ErrorCodes.IENGINE_E_BADTEMPLATE;
@@ -197,7 +195,7 @@ namespace AlriLor.FingerprintManager.Innovatrics
                             uint templateSize = 0;
                             // 2 is PARAM_TEMPLATE_SIZE, the number of bytes the engine actually
                             // wrote into the 2048-byte buffer.
-                            resA = iengine.__ANSI_GetTemplateParameter(outputBuffer, 2, ref templateSize);
+                            resA = iengine.__ANSI_GetTemplateParameter(outputBuffer, (uint)IENGINE_TEMPLATE_PARAMETER.PARAM_TEMPLATE_SIZE, ref templateSize);
                             if (resA != ErrorCodes.IENGINE_E_NOERROR)
                             {
                                 return resA;
@@ -217,7 +215,7 @@ namespace AlriLor.FingerprintManager.Innovatrics
                                 return resA;
                             }
                             uint templateSize = 0;
-                            resA = iengine.__ISO_GetTemplateParameter(outputBuffer, 2, ref templateSize);
+                            resA = iengine.__ISO_GetTemplateParameter(outputBuffer, (uint)IENGINE_TEMPLATE_PARAMETER.PARAM_TEMPLATE_SIZE, ref templateSize);
                             if (resA != ErrorCodes.IENGINE_E_NOERROR)
                             {
                                 return resA;
