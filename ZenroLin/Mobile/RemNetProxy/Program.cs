@@ -25,9 +25,8 @@ namespace ZenroLin.Mobile.RemNetProxy
             // if it does contain -RASERROR parameter we will run Config.exe -r
             else
             {
-                string app_path = @"\Program Files\Zenrolin";
                 // The reset flag is fixed; any other arguments passed with -RASERROR are dropped.
-                System.Diagnostics.Process.Start(app_path + @"\Config.exe", @"-r");      
+                System.Diagnostics.Process.Start(@"\Program Files\Zenrolin\Config.exe", @"-r");      
             }
         }
     }
