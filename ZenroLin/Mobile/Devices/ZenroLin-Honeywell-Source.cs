@@ -314,15 +314,15 @@ namespace ZenroLin.Mobile.Devices {
 
             public bool TimeStampImage { get; set; }
 
-            void onImage(string Filename) {
+            void onImage(string fileName) {
                 try {
                     // The imager callback can arrive on a worker thread. It re-enters itself on
                     // the UI thread before touching any controls.
                     if (InvokeRequired) {
-                        this.Invoke((Action<string>)this.onImage, Filename);
+                        this.Invoke((Action<string>)this.onImage, fileName);
                         return;
                     }
-                    FileName = Filename;
+                    FileName = fileName;
                     stbStatus.Text = ("Imager captured");
 
                     btnTakePhoto.Text = (c_ReTakePhoto);

@@ -7,8 +7,8 @@ namespace ZenroLin.Mobile.Devices.Honeywell.Hw
     /// </summary>
     public class HoneywellHwServer : HwServer
     {
-        public HoneywellHwServer(frmScan f)
-            : base(f)
+        public HoneywellHwServer(frmScan form)
+            : base(form)
         {
         }
 
