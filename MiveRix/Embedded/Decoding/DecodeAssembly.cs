@@ -653,7 +653,7 @@ namespace MiveRix.Embedded.Decoding
 					// GetAsyncKeyState sets the high bit of its short result while the key is
 					// down, so a negative value means the key is still held. Releasing the key
 					// ends the multi-decode on the next poll.
-					ContinueMultiDecode = 0 > (int)sysGetAsyncKeyState(VirtualKey) ? true : false;
+					ContinueMultiDecode = 0 > sysGetAsyncKeyState(VirtualKey);
 				}
 				if (ContinueMultiDecode == false)
 				{
@@ -678,10 +678,7 @@ namespace MiveRix.Embedded.Decoding
 		{
 			try
 			{
-				Message ReceivedMessage;
-
-				ReceivedMessage = e.ReceivedMessage;
-				switch (ReceivedMessage.Msg)
+				switch (e.ReceivedMessage.Msg)
 				{
 					// Only the completion message is handled; any other message to the window is
 					// ignored.
@@ -1283,11 +1280,11 @@ namespace MiveRix.Embedded.Decoding
 				if (SymbologyConfigurator.Symbologies.RSS == Symbology) // Returns three states
 				{
 					// It's possible, but not probable to have these combinations
-                    const SymbologyConfigurator.SymbologyFlags NotRss = SymbologyConfigurator.SymbologyFlags.RssEnable | SymbologyConfigurator.SymbologyFlags.RseEnable | SymbologyConfigurator.SymbologyFlags.RslEnable;
+                    const SymbologyConfigurator.SymbologyFlags RssFlags = SymbologyConfigurator.SymbologyFlags.RssEnable | SymbologyConfigurator.SymbologyFlags.RseEnable | SymbologyConfigurator.SymbologyFlags.RslEnable;
 					bool bRss = false;
 					// Only the three listed flags are tested, so any one of them counts as
 					// enabled; the other flags have no effect here.
-					if ((NewSymbology.Flags & NotRss) != 0)
+					if ((NewSymbology.Flags & RssFlags) != 0)
 					{
 						bRss = true;
 					}
@@ -1820,18 +1817,18 @@ namespace MiveRix.Embedded.Decoding
 				// Image-only captures pass here even though LastResult is still NoImage.
 				if ((LastResult == ResultCodes.Success) || (m_IqImageType == IqImageTypes.ImageOnly))
 				{
-					IqImageDescriptors Local = m_IqImageDescriptors;
-					Image Empty = null; // Before we create the local empty bitmap to prevent diagnet problems
+					IqImageDescriptors Descriptors = m_IqImageDescriptors;
+					Image CapturedImage = null; // Before we create the local empty bitmap to prevent diagnet problems
 					int ImageSize = 0;
-					int TotalWidth = Local.Width * Local.Resolution;
-					int TotalHeight = Local.Height * Local.Resolution;
+					int TotalWidth = Descriptors.Width * Descriptors.Resolution;
+					int TotalHeight = Descriptors.Height * Descriptors.Resolution;
 					// Worked example: a width of 150 at resolution 1 gives 150, which rounds down
 					// to 148; 400 stays 400.
 					TotalWidth = (TotalWidth / 4) * 4; // Undo potential WORD alignment performed by the decoder
 					// The buffer holds one byte per pixel. Width 400 and height 200 at resolution
 					// 1 give 80,000 bytes.
 					m_IqImageRawData = new byte[TotalWidth * TotalHeight];
-					LastResult = hhpdecGetIqImage(Local, m_IqImageRawData, ref ImageSize);
+					LastResult = hhpdecGetIqImage(Descriptors, m_IqImageRawData, ref ImageSize);
 					if (LastResult == ResultCodes.Success)
 					{
 						if (IqImageEvent != null)
@@ -1840,7 +1837,7 @@ namespace MiveRix.Embedded.Decoding
 							// otherwise the event carries a null IqImage.
 							if (ImageSize > 0)
 							{
-								Empty = GetImageFromBuffer(
+								CapturedImage = GetImageFromBuffer(
 									TotalWidth, TotalHeight,
 									m_IqImageRawData);
 							}
@@ -1850,7 +1847,7 @@ namespace MiveRix.Embedded.Decoding
 							IqImageData = new IqImageEventArgs(null, null, LastResult,
 								encoding.GetString(RawData, 0, Length), RawCopy, encoding.GetString(new byte[] { CodeID }, 0, 1),
 								encoding.GetString(new byte[] { SymLetter }, 0, 1), encoding.GetString(new byte[] { SymModifier }, 0, 1),
-								Length, Empty);
+								Length, CapturedImage);
 						}
 						// Settings are cleared only after a successful capture or after the
 						// deadline passes, never on a pending retry.

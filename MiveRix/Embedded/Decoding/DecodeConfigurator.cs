@@ -99,9 +99,8 @@ namespace MiveRix.Embedded.Decoding
 			    // to.
 			    m_ExmXml.XmlResolver = null;
 			    m_ExmXml.Load(m_ExmFilePathName);
-                ExmDecodeSection t_Section = (ExmDecodeSection)oSection;
 
-                switch (t_Section)
+                switch (oSection)
                 {
                     case ExmDecodeSection.Property:
                         ApplyPropertySection (ref oDecodeAssembly, ref m_ExmXml);
@@ -533,9 +532,9 @@ namespace MiveRix.Embedded.Decoding
             					
                                 if ((oField = typeof(DecodeAssembly.ExposureSettings).GetField(l_PropertyId)) == null)
                                     throw new DecodeException("'" + l_PropertyId + "' is NOT a Valid Exposure Setting");
-                                t_Parameters[0] = (DecodeAssembly.ExposureSettings) oField.GetValue(null);
+                                t_Parameters[0] = oField.GetValue(null);
 
-							    try   {t_Parameters[1] = (System.Object) Convert.ToInt32(l_PropertyValue);}
+							    try   {t_Parameters[1] = Convert.ToInt32(l_PropertyValue);}
 						        catch {throw new DecodeException("'" + l_PropertyValue + "' is NOT a Valid Type for Exposure Settings '" + l_PropertyId + "'");}
 							        
                                 MethodInfo oMethod    = null;
@@ -690,7 +689,7 @@ namespace MiveRix.Embedded.Decoding
                 
                         // Flags, unlike ranges, start from zero. Any flag not listed as true ends
                         // up cleared, so false and absent mean the same.
-                        oSymbology.Flags = (SymbologyConfigurator.SymbologyFlags)0;
+                        oSymbology.Flags = 0;
 
 
                         foreach (XmlElement oConfigPropertyValue in oConfigSection.ChildNodes)

@@ -775,16 +775,16 @@ namespace MiveRix.Embedded.Decoding
         {
             try
             {
-                int Result = 0;
+                int LedCount = 0;
 
-                // Result is filled with the number of LEDs the device reports.
-                Device.NLedGetDeviceInfo(0, ref Result);
-                if ((Result <= 0) || (Result > 6))
+                // LedCount is filled with the number of LEDs the device reports.
+                Device.NLedGetDeviceInfo(0, ref LedCount);
+                if ((LedCount <= 0) || (LedCount > 6))
                 {
                     throw (new DecodeException("Returned invalid LED count"));
                 }
 
-                if (Result <= 3)
+                if (LedCount <= 3)
                 {
                     m_LedGreen = Device.LedSelect.RightGreen;
                     m_LedRed = Device.LedSelect.RightRed;
