@@ -855,10 +855,9 @@ namespace MiveRix.Embedded.Imaging
 			// from 0..16777215 onto 0..255 and rounded. White (16777215) gives 255 and black gives
 			// 0. Pure red (16711680) gives 254.004, which rounds to 254, while pure blue (255)
 			// gives 0.0039, which rounds to 0. The red byte therefore dominates the result.
-			double dummy = objColor.ToArgb() & 0x00FFFFFF;
-			dummy = dummy * (255.0/16777215);
-			int ret = (int)System.Math.Round(dummy, 0);
-			return ret;
+			double color = objColor.ToArgb() & 0x00FFFFFF;
+			color = color * (255.0/16777215);
+			return (int)System.Math.Round(color, 0);
 		}
 
         /// <summary>
@@ -1595,7 +1594,7 @@ namespace MiveRix.Embedded.Imaging
                 // This holds the previous value so it can be put back if disconnecting or
                 // re-initializing throws. Only the field is restored before the exception is
                 // rethrown.
-                bool EnabledChanged = mEnable752x480;
+                bool previousValue = mEnable752x480;
 
                 try
                 {
@@ -1615,7 +1614,7 @@ namespace MiveRix.Embedded.Imaging
                 }
                 catch(Exception)
                 {
-                    mEnable752x480 = EnabledChanged;
+                    mEnable752x480 = previousValue;
                     throw;
                 }
             }
@@ -1647,7 +1646,7 @@ namespace MiveRix.Embedded.Imaging
             {
                 // The previous value is kept and written back to the field if disconnecting or
                 // re-initializing throws, as in Enable752x480.
-                bool EnabledChanged = mEnableNativeResolution;
+                bool previousValue = mEnableNativeResolution;
                 try
                 {
                     mEnableNativeResolution = value;
@@ -1663,7 +1662,7 @@ namespace MiveRix.Embedded.Imaging
                 }
                 catch(Exception)
                 {
-                    mEnableNativeResolution = EnabledChanged;
+                    mEnableNativeResolution = previousValue;
                     throw;
                 }
             }
@@ -1785,7 +1784,7 @@ namespace MiveRix.Embedded.Imaging
             {
                 // The previous profile name is kept and written back to the field if
                 // uninitializing or re-initializing throws.
-                string ProfileChanged = mProfile;
+                string previousProfile = mProfile;
                 try
                 {
                     mProfile = value;
@@ -1803,7 +1802,7 @@ namespace MiveRix.Embedded.Imaging
                 }
                 catch(Exception)
                 {
-                    mProfile = ProfileChanged;
+                    mProfile = previousProfile;
                     throw;
                 }
             }
@@ -1821,9 +1820,9 @@ namespace MiveRix.Embedded.Imaging
                 // filled, and that count sizes the result array. A count of zero yields an empty
                 // array.
                 byte[] pProfileList = new byte[MAX_PROFILES * MAX_PATH * 2];
-                int RC = lanletixGetProfileList(mConfigFilePath, pProfileList, pProfileList.Length);
-                string[] text = new string[RC];
-                for (int i = 0; i <= text.GetUpperBound(0); i++)
+                int profileCount = lanletixGetProfileList(mConfigFilePath, pProfileList, pProfileList.Length);
+                string[] profiles = new string[profileCount];
+                for (int i = 0; i <= profiles.GetUpperBound(0); i++)
                 {
                     StringBuilder builder = new StringBuilder();
                     for (int j = 0; j < (MAX_PATH * 2); j += 2)
@@ -1836,9 +1835,9 @@ namespace MiveRix.Embedded.Imaging
                         char ch = BitConverter.ToChar(pProfileList, (i * 520) + j);
                         builder.Append(ch);
                     }
-                    text[i] = builder.ToString();
+                    profiles[i] = builder.ToString();
                 }
-                return text;
+                return profiles;
             }
 		}
         #endregion

@@ -1279,14 +1279,14 @@ namespace MiveRix.Embedded.Imaging
 				//Zoom out to full screen image.
 				//Set minimum scale 
 				//inside of the image.
-				oHscroll.Minimum = ((int)srcRect.Width / 2);
+				oHscroll.Minimum = (srcRect.Width / 2);
 
 				//Set max scale to size of image.
 				oHscroll.Maximum = this.FullImage.Width - oHscroll.Minimum;
 
 				//Set min scale same as Pan Left
 				//inside of the image.
-				oVscroll.Minimum = (int)srcRect.Height / 2;
+				oVscroll.Minimum = srcRect.Height / 2;
             
 				//Set max scale to the size of image.
 				oVscroll.Maximum = this.FullImage.Height - oVscroll.Minimum;
@@ -1304,8 +1304,8 @@ namespace MiveRix.Embedded.Imaging
 				oVscroll.Value = (pointOfFocus.Y >= oVscroll.Minimum) ? pointOfFocus.Y : oVscroll.Minimum;
 
 				//Reset focus point
-				pointOfFocus.X = (int)oHscroll.Value;
-				pointOfFocus.Y = (int)oVscroll.Value;
+				pointOfFocus.X = oHscroll.Value;
+				pointOfFocus.Y = oVscroll.Value;
 			}
 			catch(Exception)
 			{

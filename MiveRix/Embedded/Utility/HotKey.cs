@@ -201,7 +201,7 @@ namespace MiveRix.Embedded.Utility
                 // not from the finalizer. Its keyboard hook is released first.
                 if (Disposing == true)
                 {
-                    lanletixUnregisterKeyboardHook(this.oAsyncMessageWindow.Hwnd, 0);
+                    lanletixUnregisterKeyboardHook(this.oAsyncMessageWindow.Hwnd, m_HotKeyId);
                     this.oAsyncMessageWindow.Dispose();
                 }
             }
@@ -219,12 +219,7 @@ namespace MiveRix.Embedded.Utility
         {
             try
             {
-                Microsoft.WindowsCE.Forms.Message oMessage = e.ReceivedMessage;
-
-                int msg = oMessage.Msg;
-                
-
-                switch (msg)
+                switch (e.ReceivedMessage.Msg)
                 {
                     // Every message other than WM_HOTKEY is ignored.
                     case WM_HOTKEY:
@@ -285,13 +280,13 @@ namespace MiveRix.Embedded.Utility
                 if (State == true)
                 {
                     // The hook posts WM_HOTKEY to this window, so the window must already exist.
-                    lanletixRegisterKeyboardHook(this.oAsyncMessageWindow.Hwnd, 0, 
+                    lanletixRegisterKeyboardHook(this.oAsyncMessageWindow.Hwnd, m_HotKeyId, 
                         (UInt32) this.m_ScanKey);
                 }
                 else
                 {
                     // Must pass the same window and id 0 that registration used.
-                    lanletixUnregisterKeyboardHook(oAsyncMessageWindow.Hwnd, 0);
+                    lanletixUnregisterKeyboardHook(oAsyncMessageWindow.Hwnd, m_HotKeyId);
                 }
             }
             catch (Exception)
