@@ -724,8 +724,7 @@ namespace MiveRix.Embedded.Printing
                 }
                 // Trailing nulls left from the zeroed buffer are removed; nulls in the middle
                 // stay.
-                string svcName = Encoding.ASCII.GetString(buf, 0, buf.Length);
-                return svcName.TrimEnd(new char[] { '\0' });
+                return Encoding.ASCII.GetString(buf, 0, buf.Length).TrimEnd(new char[] { '\0' });
             }
             catch (Exception)
             {
@@ -770,8 +769,7 @@ namespace MiveRix.Embedded.Printing
             {
                 if ((index >= 0) && (index < mDeviceList.numDevices))
                 {
-                    string s = mDeviceArray.device[index].irdaDeviceName.ToString();
-                    return s.TrimEnd(new char[] { '\0' });
+                    return mDeviceArray.device[index].irdaDeviceName.ToString().TrimEnd(new char[] { '\0' });
                 }
                 else
                 {
@@ -805,8 +803,7 @@ namespace MiveRix.Embedded.Printing
                 LastIrdaResult(hhpIrDARecvBuffer(mSocket, buffer, ref maxBufSize, startTime, intTime));
                 // Only the received count is decoded, then trailing nulls are trimmed. For
                 // example, capacity 256 with 10 bytes received yields at most 10 characters.
-                string s = Encoding.ASCII.GetString(buffer, 0, maxBufSize);
-                return s.TrimEnd(new char[] { '\0' });
+                return Encoding.ASCII.GetString(buffer, 0, maxBufSize).TrimEnd(new char[] { '\0' });
             }
             catch (Exception)
             {
@@ -1006,8 +1003,7 @@ namespace MiveRix.Embedded.Printing
                 // Receiving no bytes gives an empty string, not an exception.
                 if (size <= 0)
                 {
-                    string s = string.Empty;
-                    return s;
+                    return string.Empty;
                 }
                 // Only the received count is decoded. For example, 12 bytes received give a
                 // 12-character string even though the buffer holds 1024.
@@ -1066,8 +1062,7 @@ namespace MiveRix.Embedded.Printing
                 // Receiving no bytes gives an empty string, not an exception.
                 if (recvSize <= 0)
                 {
-                    string s = string.Empty;
-                    return s;
+                    return string.Empty;
                 }
                 return Encoding.ASCII.GetString(buffer, 0, recvSize);
             }
