@@ -460,7 +460,7 @@ namespace MiveRix.Embedded.SignatureUserControl
                             y = Height + y - (int)sizGuide.Height;
                     }
 
-                    sg.DrawString(_GuideText, _GuideFont, solidbrushguide, (float)x, (float)y);
+                    sg.DrawString(_GuideText, _GuideFont, solidbrushguide, x, y);
                     solidbrushguide.Dispose();
 
                 }
@@ -960,15 +960,14 @@ namespace MiveRix.Embedded.SignatureUserControl
                 byte[] passArray = GetRawData();
                 // The vector file is a 2-byte unsigned length prefix followed by the GetRawData
                 // bytes. LoadVector reads it back in the same order.
-                UInt16 Size = checked((UInt16)passArray.GetLength(0));
-                byte[] sigArray1 = System.BitConverter.GetBytes(Size);
-                f.Write(sigArray1, 0, 2);
-                f.Write(passArray, 0, Size);
+                UInt16 size = checked((UInt16)passArray.GetLength(0));
+                byte[] sizeBytes = System.BitConverter.GetBytes(size);
+                f.Write(sizeBytes, 0, 2);
+                f.Write(passArray, 0, size);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 result = false;
-                String str = e.Message;
                 throw (new Exception(String.Format("The file {0} can't be created", filename)));
             }
             finally
@@ -992,23 +991,23 @@ namespace MiveRix.Embedded.SignatureUserControl
             // The control takes the saved size, so points land where they were captured.
             Width = UnStreamInt(tmpStream);
             Height = UnStreamInt(tmpStream);
-            int tmpInt = UnStreamInt(tmpStream);
+            int segmentCount = UnStreamInt(tmpStream);
             // Each segment needs at least its own 4-byte point count, so the segment count can be
             // no more than the remaining bytes divided by 4. A negative count is rejected too.
-            if (tmpInt < 0 || tmpInt > (tmpStream.Length - tmpStream.Position) / sizeof(int))
+            if (segmentCount < 0 || segmentCount > (tmpStream.Length - tmpStream.Position) / sizeof(int))
             {
                 return false;
             }
 
-            for (int i = 0; i < tmpInt; i++)
+            for (int i = 0; i < segmentCount; i++)
             {
-                int tmp2Int = UnStreamInt(tmpStream);
-                if (tmp2Int < 0 || tmp2Int > (tmpStream.Length - tmpStream.Position) / (2 * sizeof(int)))
+                int pointCount = UnStreamInt(tmpStream);
+                if (pointCount < 0 || pointCount > (tmpStream.Length - tmpStream.Position) / (2 * sizeof(int)))
                 {
                     return false;
                 }
-                Point[] pointArray = new Point[tmp2Int];
-                for (int j = 0; j < tmp2Int; j++)
+                Point[] pointArray = new Point[pointCount];
+                for (int j = 0; j < pointCount; j++)
                 {
                     pointArray[j].X = UnStreamInt(tmpStream);
                     pointArray[j].Y = UnStreamInt(tmpStream);
@@ -1030,8 +1029,7 @@ namespace MiveRix.Embedded.SignatureUserControl
         // Multi-Platform support
         private int UnStreamInt(System.IO.Stream stream)
         {
-            byte[] data = null;
-            data = new byte[Marshal.SizeOf(System.Int32.MaxValue)];
+            byte[] data = new byte[Marshal.SizeOf(System.Int32.MaxValue)];
             stream.Read(data, 0, Marshal.SizeOf(System.Int32.MaxValue));
             return BitConverter.ToInt32(data, 0);
         }
