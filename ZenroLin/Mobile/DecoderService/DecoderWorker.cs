@@ -154,8 +154,8 @@ namespace ZenroLin.Mobile.DecoderService
                         {
                             //occumulate new bytes
                             byte[] checkData = new byte[client.Client.Available];//make sure we take all bytes
-                            int i = client.Client.Receive(checkData, 0, checkData.Length, System.Net.Sockets.SocketFlags.None);
-                            int newSize = data.Length + i;
+                            int received = client.Client.Receive(checkData, 0, checkData.Length, System.Net.Sockets.SocketFlags.None);
+                            int newSize = data.Length + received;
                             int offsetDst = data.Length;
                             Array.Resize<byte>(ref data, newSize);
                             Array.Copy(checkData, 0, data, offsetDst, checkData.Length);

@@ -49,13 +49,13 @@ namespace ZenroLin.Mobile.DecoderService
                 Dictionary<string, object> binaries = null;
                 if (alriLorBarcodeManager.DecodeBarcode(data, ref decoded, ref binaries))
                 {
-                    OICredBase credd = null;
+                    OICredBase typedCred = null;
                     if (decoded is SaDriverlicenseInformation)
                     {
                         //SA Drvers Liciences
                         var src = decoded as SaDriverlicenseInformation;
-                        credd = new OISADL();
-                        OISADL dst = credd as OISADL;
+                        typedCred = new OISADL();
+                        OISADL dst = typedCred as OISADL;
                         dst.DL_Restrictions = src.DL_Restrictions;
                         dst.DL_IssueNo = src.DL_IssueNo;
                         dst.DL_LicenceType = src.DL_LicenceType;
@@ -71,9 +71,9 @@ namespace ZenroLin.Mobile.DecoderService
                         if (decoded is SaVehicleLicenseInformation)
                     {
                         //SA Vechile License
-                        credd = new OISAVL();
+                        typedCred = new OISAVL();
                         var src = decoded as SaVehicleLicenseInformation;
-                        OISAVL dst = credd as OISAVL;
+                        OISAVL dst = typedCred as OISAVL;
                         dst.ChecksumOK = src.ChecksumOK;
                         dst.NaTISUserNum = src.NaTISUserNum;
                         dst.BarcodeVersion = src.BarcodeVersion;
@@ -93,8 +93,8 @@ namespace ZenroLin.Mobile.DecoderService
                         if (decoded is SAIDNumberInfo)
                     {
                         //SA ID Type
-                        credd = new OISAID();
-                        OISAID dst = credd as OISAID;
+                        typedCred = new OISAID();
+                        OISAID dst = typedCred as OISAID;
                         SAIDNumberInfo src = decoded as SAIDNumberInfo;
                         // The ID number is the whole request payload read as ASCII, not a field of
                         // the decoded result.
@@ -108,29 +108,29 @@ namespace ZenroLin.Mobile.DecoderService
                     else
                         if (decoded is DecodedCredential)
                     {
-                        credd = new OICredBase();
+                        typedCred = new OICredBase();
                     }
                     //gather base info
-                    cred = credd != null ? credd : new OICredBase();
+                    cred = typedCred != null ? typedCred : new OICredBase();
                     //binary info
                     if (binaries != null)
                     {
                         List<OICredBinary> bins = new List<OICredBinary>();
                         // Entries whose value is neither a byte array nor an Image are dropped
                         // without notice.
-                        foreach (var itemm in binaries)
+                        foreach (var item in binaries)
                         {
-                            if (itemm.Value is byte[])
-                                bins.Add(new OICredBinary() { Name = itemm.Key, Value = itemm.Value as byte[] });
+                            if (item.Value is byte[])
+                                bins.Add(new OICredBinary() { Name = item.Key, Value = item.Value as byte[] });
                             // Images are re-encoded as PNG so the reply carries plain bytes that
                             // the XML serializer can handle.
-                            if (itemm.Value is Image)
+                            if (item.Value is Image)
                             {
                                 using (MemoryStream ms2 = new MemoryStream())
                                 {
-                                    var img = itemm.Value as Image;
+                                    var img = item.Value as Image;
                                     img.Save(ms2, ImageFormat.Png);
-                                    bins.Add(new OICredBinary() { Name = itemm.Key, Value = ms2.ToArray() });
+                                    bins.Add(new OICredBinary() { Name = item.Key, Value = ms2.ToArray() });
                                 }
                             }
                         }
@@ -165,7 +165,7 @@ namespace ZenroLin.Mobile.DecoderService
                         dstt.DocumentIssueDate = srcc.DocumentIssueDate;
                         dstt.FacialImageBinary = srcc.FacialImageBinary;
                         // A missing gender becomes default(Gender), the enum's zero value.
-                        dstt.Gender = (Gender)(srcc.Gender.HasValue ? (int)srcc.Gender.Value : (int)default(Gender));
+                        dstt.Gender = srcc.Gender.HasValue ? srcc.Gender.Value : default(Gender);
                     }
                     return cred != null;
                 }
