@@ -24,7 +24,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
             if (client == null)
                 return null;
 
-            var timeout = false;
+            var recheckBuffer = false;
             var loop = false;
 
             var timeStart = DateTime.Now;
@@ -35,9 +35,9 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
             while (!loop)
                 {
-                // Once timeout is set, this branch runs even when no new data is waiting, so the
+                // Once recheckBuffer is set, this branch runs even when no new data is waiting, so the
                 // buffered bytes are checked again.
-                if (client.Client.Available > 0 || timeout)
+                if (client.Client.Available > 0 || recheckBuffer)
                     {
                     if (client.Client.Available > 0)
                         {
@@ -72,7 +72,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
                             Array.Copy(rxbuf, 1, newRxBuf, 0, newRxBuf.Length);
 
                             rxbuf = newRxBuf;
-                            timeout = true;
+                            recheckBuffer = true;
                             continue;
                             }
 
@@ -95,9 +95,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
                             Array.Copy(rxbuf, 10, bytes, 0, bytes.Length);
 
-                            OIDecoderPacket packet = OIPacketHelper.ParsePacket(type, bytes);
-
-                            return packet;
+                            return OIPacketHelper.ParsePacket(type, bytes);
                             }
                         }
                     }
@@ -244,13 +242,13 @@ namespace ZenroLin.Mobile.DecoderService.Client
             if (!File.Exists(fileName))
                 return false;
             
-            FileStream vs = new FileStream (fileName, FileMode.Open, FileAccess.Read);
+            FileStream stream = new FileStream (fileName, FileMode.Open, FileAccess.Read);
             
-            byte[] bytes = new byte[vs.Length];
+            byte[] bytes = new byte[stream.Length];
 
-            vs.Read(bytes, 0, bytes.Length);
+            stream.Read(bytes, 0, bytes.Length);
 
-            vs.Close();
+            stream.Close();
             
             return AnprDecode (bytes, out plates);
             }
@@ -340,14 +338,14 @@ namespace ZenroLin.Mobile.DecoderService.Client
                     {
                     String wd = Path.GetDirectoryName(typeof(OIDecoderClient).Assembly.ManifestModule.FullyQualifiedName);
 
-                    String p = Path.Combine (wd, "ZenroLin.Mobile.DecoderService.exe");
+                    String exePath = Path.Combine (wd, "ZenroLin.Mobile.DecoderService.exe");
 
                     decoderProcess = new Process() 
                         { 
                         StartInfo = new ProcessStartInfo() 
                             { 
                             Arguments = String.Empty, 
-                            FileName = p, 
+                            FileName = exePath, 
                             UseShellExecute = true,
                             Verb = String.Empty, 
                             WorkingDirectory = wd 
@@ -356,9 +354,7 @@ namespace ZenroLin.Mobile.DecoderService.Client
 
                     try 
                         {
-                        bool res = decoderProcess.Start ();
-
-                        if (!res)
+                        if (!decoderProcess.Start ())
                             {
                             decoderProcess.Dispose();
                             decoderProcess = null;
