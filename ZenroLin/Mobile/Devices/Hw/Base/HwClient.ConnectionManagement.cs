@@ -21,10 +21,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 try
                 {
                     /// we are waiting for acks in command mode
-                    this.inCommndWaitReply = true;
+                    this.inCommandWaitReply = true;
 
                     /// Any connection?
-                    if (this.clentConnection == null)
+                    if (this.clientConnection == null)
                     {
                         /// No connection
                         return null;
@@ -40,10 +40,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                         {
                             lock (this.packetQueue)
                             {
-                                var o = this.packetQueue.Dequeue();
+                                var packet = this.packetQueue.Dequeue();
                                 done = true;
 
-                                return o;
+                                return packet;
                             }
                         }
                         Thread.Sleep(10);
@@ -64,7 +64,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             finally
             {
                 // Always cleared, even on early return, so async processing resumes.
-                this.inCommndWaitReply = false;
+                this.inCommandWaitReply = false;
             }
 
             /// Default no reply
@@ -77,7 +77,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             try
             {
                 /// Have connection
-                if (this.clentConnection != null)
+                if (this.clientConnection != null)
                 {
                     //// Forceful close
                     try
@@ -85,7 +85,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                         // The socket is closed before the TcpClient wrapper, and each close has
                         // its own try, so a failure in one still runs the other; the field is then
                         // always nulled.
-                        this.clentConnection.Client.Close();
+                        this.clientConnection.Client.Close();
                     }
                     catch (Exception ex)
                     {
@@ -95,7 +95,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     //// graceful close
                     try
                     {
-                        this.clentConnection.Close();
+                        this.clientConnection.Close();
                     }
                     catch (Exception ex)
                     {
@@ -103,7 +103,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     }
                 }
 
-                this.clentConnection = null;
+                this.clientConnection = null;
             }
             catch (Exception ex)
             {
@@ -117,14 +117,14 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             try
             {
                 //// Is Connected
-                if ((this.clentConnection != null) && !this.clentConnection.Client.Connected)
+                if ((this.clientConnection != null) && !this.clientConnection.Client.Connected)
                 {
                     //// No longer connected
                     this.ConnectionClose();
                 }
 
                 //// We are connected
-                if (this.clentConnection != null)
+                if (this.clientConnection != null)
                 {
                     return true;
                 }
@@ -132,12 +132,12 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 //// Try establich connection, on-demand
                 try
                 {
-                    this.clentConnection = new TcpClient();
-                    this.clentConnection.NoDelay = true;
-                    var a = new byte[4];
-                    a[0] = 127;
-                    a[3] = 1;
-                    this.clentConnection.Connect(new IPEndPoint(new IPAddress(a), serverPort));
+                    this.clientConnection = new TcpClient();
+                    this.clientConnection.NoDelay = true;
+                    var loopback = new byte[4];
+                    loopback[0] = 127;
+                    loopback[3] = 1;
+                    this.clientConnection.Connect(new IPEndPoint(new IPAddress(loopback), serverPort));
                 }
                 catch (Exception ex)
                 {
@@ -156,7 +156,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 ExceptionHandling.HandleException(ex);
             }
 
-            return this.clentConnection != null;
+            return this.clientConnection != null;
         }
     }
 }

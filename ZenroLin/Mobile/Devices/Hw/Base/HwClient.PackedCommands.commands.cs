@@ -15,17 +15,17 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
     public partial class HwClient
     {
         /// <summary> Get or Start Hw Client Process </summary>
-        /// <param name="cleintBaseName">Client Exe Name</param>
-        public HwClient(string cleintBaseName)
+        /// <param name="clientBaseName">Client Exe Name</param>
+        public HwClient(string clientBaseName)
         {
             /// Passing null sets us to use the default provider name
-            if (string.IsNullOrEmpty(cleintBaseName))
+            if (string.IsNullOrEmpty(clientBaseName))
             {
-                cleintBaseName = AppConfig.DeviceAssembly;
+                clientBaseName = AppConfig.DeviceAssembly;
             }
 
             /// Dont know the provider name, but we have default
-            if (string.IsNullOrEmpty(cleintBaseName) && string.IsNullOrEmpty(clientBaseExeName))
+            if (string.IsNullOrEmpty(clientBaseName) && string.IsNullOrEmpty(clientBaseExeName))
             {
                 // Reached only when both names are empty; a non-empty static name from an earlier
                 // instance lets construction go on.
@@ -33,20 +33,20 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             }
 
             /// No provider name: keep the default
-            if (string.IsNullOrEmpty(cleintBaseName))
+            if (string.IsNullOrEmpty(clientBaseName))
             {
-                cleintBaseName = clientBaseExeName;
+                clientBaseName = clientBaseExeName;
             }
 
             /// Default name
-            cleintBaseName = cleintBaseName.Trim();
-            if (cleintBaseName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
+            clientBaseName = clientBaseName.Trim();
+            if (clientBaseName.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
             {
-                clientBaseExeName = cleintBaseName;
+                clientBaseExeName = clientBaseName;
             }
             else
             {
-                clientBaseExeName = Path.ChangeExtension(cleintBaseName, ".Hw.exe");
+                clientBaseExeName = Path.ChangeExtension(clientBaseName, ".Hw.exe");
             }
 
             /// Start Client Thread 
@@ -84,8 +84,8 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
 
                     try
                     {
-                        var process = peripheralProcess.Start();
-                        if (!process)
+                        var started = peripheralProcess.Start();
+                        if (!started)
                         {
                             peripheralProcess.Dispose();
                             peripheralProcess = null;
@@ -257,14 +257,14 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 if (this.ConnectionCheck(inStartup))
                 {
                     var packetOut = new pktProcessId();
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
-                    var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktProcessId;
-                    if (pktRecieved == null)
+                    var pktReceived = this.ConnectionWaitReply(this.timeoutDefault) as pktProcessId;
+                    if (pktReceived == null)
                     {
                         return false;
                     }
-                    processId = pktRecieved.ProcessId;
+                    processId = pktReceived.ProcessId;
                     return true;
                 }
             }

@@ -29,18 +29,18 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.Barcode;
                     packetOut.Status = ActionStatus.Start;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
-                    var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
-                    if (pktRecieved == null)
+                    var pktReceived = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
+                    if (pktReceived == null)
                     {
                         return false;
                     }
 
                     /// return status
-                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.Barcode
-                           && pktRecieved.Status == ActionStatus.Start;
+                    return pktReceived.IsAck && pktReceived.Action == ActionType.Barcode
+                           && pktReceived.Status == ActionStatus.Start;
                 }
             }
             catch (Exception ex)
@@ -62,7 +62,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction(); 
                     packetOut.Action = ActionType.Barcode;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);
@@ -95,18 +95,18 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     packetOut.Action = ActionType.BarcodeImager;
                     packetOut.Status = ActionStatus.Start;
                     packetOut.Caption = Caption;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
-                    var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
-                    if (pktRecieved == null)
+                    var pktReceived = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
+                    if (pktReceived == null)
                     {
                         return false;
                     }
 
                     /// return status
-                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.BarcodeImager 
-                        && pktRecieved.Status == ActionStatus.Start;
+                    return pktReceived.IsAck && pktReceived.Action == ActionType.BarcodeImager 
+                        && pktReceived.Status == ActionStatus.Start;
                 }
             }
             catch (Exception ex)
@@ -128,7 +128,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.BarcodeImager;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);
@@ -161,17 +161,17 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     packetOut.Status = ActionStatus.Start;
                     packetOut.TimestampImage = timestampImage;
                     packetOut.Caption = Caption;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
-                    var pktRecieved = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
-                    if (pktRecieved == null)
+                    var pktReceived = this.ConnectionWaitReply(this.timeoutDefault) as pktAction;
+                    if (pktReceived == null)
                     {
                         return false;
                     }
 
                     /// return status
-                    return pktRecieved.IsAck && pktRecieved.Action == ActionType.Imager && pktRecieved.Status == ActionStatus.Start;
+                    return pktReceived.IsAck && pktReceived.Action == ActionType.Imager && pktReceived.Status == ActionStatus.Start;
                 }
             }
             catch (Exception ex)
@@ -193,7 +193,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                     var packetOut = new pktAction();
                     packetOut.Action = ActionType.Imager;
                     packetOut.Status = ActionStatus.Stop;
-                    PacketHelper.PacketSend(this.clentConnection, packetOut, true);
+                    PacketHelper.PacketSend(this.clientConnection, packetOut, true);
 
                     //// wait for a reply
                     this.ConnectionWaitReply(this.timeoutDefault);

@@ -24,13 +24,13 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
         private int timeoutDefault = 10;
 
         /// <summary> Server Client Socket </summary>
-        private TcpClient clentConnection;
+        private TcpClient clientConnection;
 
         /// <summary>
         /// True while a command is waiting for its reply; the receive thread then does not start
         /// async processing.
         /// </summary>
-        private bool inCommndWaitReply;
+        private bool inCommandWaitReply;
 
         /// <summary>
         /// Shared between the receive thread, the command waiter and the async processor. Every
@@ -156,7 +156,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             this.threadRunning = true;
             // Holds received bytes that have not yet formed a whole packet.
             byte[] buf = new byte[0];
-            var skipFirstBytes = false;
+            var moreData = false;
 
             /// start loop
             while (this.threadMustRun)
@@ -164,21 +164,21 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                 try
                 {
                     //// status
-                    if ((this.clentConnection != null) && (this.clentConnection.Client != null) && this.clentConnection.Client.Connected)
+                    if ((this.clientConnection != null) && (this.clientConnection.Client != null) && this.clientConnection.Client.Connected)
                     {
                         //// data to read?
-                        if ((this.clentConnection.Client.Available > 0) || skipFirstBytes)
+                        if ((this.clientConnection.Client.Available > 0) || moreData)
                         {
-                            if (this.clentConnection.Client.Available > 0)
+                            if (this.clientConnection.Client.Available > 0)
                             {
                                 // Reads exactly what the socket reports as available and appends
                                 // it to the unparsed bytes in buf.
-                                var buf2 = new byte[this.clentConnection.Client.Available];
-                                int sz2 = this.clentConnection.Client.Receive(buf2, 0, buf2.Length, SocketFlags.None);
-                                var newSize = buf.Length + sz2;
-                                var sourceOffset = buf.Length;
+                                var received = new byte[this.clientConnection.Client.Available];
+                                int receivedLength = this.clientConnection.Client.Receive(received, 0, received.Length, SocketFlags.None);
+                                var newSize = buf.Length + receivedLength;
+                                var oldLength = buf.Length;
                                 Array.Resize(ref buf, newSize);
-                                Array.Copy(buf2, 0, buf, sourceOffset, sz2);
+                                Array.Copy(received, 0, buf, oldLength, receivedLength);
                             }
 
                             //// max header + atleast some data
@@ -188,23 +188,22 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                 //// HWRE = check
                                 if ((buf[pos++] != 72) || (buf[pos++] != 87) || (buf[pos++] != 82) || (buf[pos++] != 69))
                                 {
-                                    var buf3 = new byte[buf.Length - 1];
-                                    Array.Copy(buf, 1, buf3, 0, buf3.Length);
-                                    buf = buf3;
+                                    var rest = new byte[buf.Length - 1];
+                                    Array.Copy(buf, 1, rest, 0, rest.Length);
+                                    buf = rest;
                                     // Keeps the loop parsing what is already buffered even when
                                     // the socket has nothing new.
-                                    skipFirstBytes = true;
+                                    moreData = true;
 
                                     continue;
                                 }
 
-                                HwPacketType classType = HwPacketType.Unknown;
+                                HwPacketType packetType = HwPacketType.Unknown;
 
                                 // The header is little-endian: two bytes of packet type, then four
                                 // bytes of body length, ten bytes in all. For example 03 00 is
                                 // type 3 (Action).
-                                ushort i16Class = (ushort)(buf[pos++] + (buf[pos++] << 8));
-                                classType = (HwPacketType)i16Class;
+                                packetType = (HwPacketType)(ushort)(buf[pos++] + (buf[pos++] << 8));
 
                                 uint len = 0;
 
@@ -219,20 +218,20 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                     Array.Copy(buf, 10, pktBuf, 0, pktBuf.Length);
 
                                     //// Data MOD-removal
-                                    var buf3 = new byte[buf.Length - len - 10];
+                                    var rest = new byte[buf.Length - len - 10];
 
-                                    if (buf3.Length > 0)
+                                    if (rest.Length > 0)
                                     {
-                                        Array.Copy(buf, len + 10, buf3, 0, buf3.Length);
+                                        Array.Copy(buf, len + 10, rest, 0, rest.Length);
                                     }
 
-                                    buf = buf3;
+                                    buf = rest;
                                     // Parses what follows on the next pass even when no new
                                     // bytes arrive.
-                                    skipFirstBytes = true;
+                                    moreData = true;
 
                                     //// Decode
-                                    var packetIn = PacketHelper.PacketDecode(classType, pktBuf);
+                                    var packetIn = PacketHelper.PacketDecode(packetType, pktBuf);
                                     lock (this.packetQueue)
                                     {
                                         this.packetQueue.Enqueue(packetIn);
@@ -240,7 +239,7 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                                     // While a command waits in ConnectionWaitReply, that method
                                     // takes packets off the queue itself; otherwise a new thread
                                     // drains the queue and raises the callbacks.
-                                    if (!this.inCommndWaitReply)
+                                    if (!this.inCommandWaitReply)
                                     {
                                         var pktTh = new Thread(ProcessAsyncPackets);
                                         pktTh.Start();

@@ -154,10 +154,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
             }
         }
 
-        protected HwServer(frmScan f)
+        protected HwServer(frmScan form)
         {
             logger = new Logger();
-            this.frm = f;
+            this.frm = form;
             ThreadStart();
         }
         #endregion

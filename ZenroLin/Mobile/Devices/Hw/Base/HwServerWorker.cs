@@ -290,9 +290,9 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             int recLen = client.Client.Receive(buffIn, 0, buffIn.Length, SocketFlags.None);
 
                             int newLen = data.Length + recLen;
-                            int copyFrom = data.Length;
+                            int oldLength = data.Length;
                             Array.Resize(ref data, newLen);
-                            Array.Copy(buffIn, 0, data, copyFrom, recLen);
+                            Array.Copy(buffIn, 0, data, oldLength, recLen);
                         }
                         // Needs at least the 10-byte header, so a frame with an empty payload is
                         // taken as soon as it is complete.
@@ -304,9 +304,9 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
                             if ((data[dataOfs++] != 'H') || (data[dataOfs++] != 'W') || (data[dataOfs++] != 'R') || ((data[dataOfs++] != 'Q')))
                             {
                                 #region Drop 1 byte, it isnt signature
-                                byte[] data1 = new byte[data.Length - 1];
-                                Array.Copy(data, 1, data1, 0, data1.Length);
-                                data = data1;
+                                byte[] rest = new byte[data.Length - 1];
+                                Array.Copy(data, 1, rest, 0, rest.Length);
+                                data = rest;
                                 moreData = true;
                                 #endregion
                             }
@@ -329,10 +329,10 @@ namespace ZenroLin.Mobile.Devices.Hw.Base
 
                                     // Keeps whatever follows this frame, and parses it on the next
                                     // pass even when no new bytes arrive.
-                                    byte[] data1 = new byte[data.Length - payLoadLength - 10];
-                                    if (data1.Length > 0)
-                                        Array.Copy(data, payLoadLength + 10, data1, 0, data1.Length);
-                                    data = data1;
+                                    byte[] rest = new byte[data.Length - payLoadLength - 10];
+                                    if (rest.Length > 0)
+                                        Array.Copy(data, payLoadLength + 10, rest, 0, rest.Length);
+                                    data = rest;
                                     moreData = true;
 
                                     ProcessPacket(pktType, pktData);

@@ -73,25 +73,25 @@ namespace ZenroLin.Mobile.Devices.Hw.Base.packets
                 // 10 header bytes plus the XML. For example, 300 bytes of XML gives a 310-byte
                 // frame.
                 byte[] buffOut = new byte[10 + ms.Length];
-                int[] dataOfs = new int[] { 0 };
+                int dataOfs = 0;
 
-                buffOut[dataOfs[0]++] = (byte)'H';
-                buffOut[dataOfs[0]++] = (byte)'W';
-                buffOut[dataOfs[0]++] = (byte)'R';
-                buffOut[dataOfs[0]++] = (byte)(isReq ? 'Q' : 'E');
+                buffOut[dataOfs++] = (byte)'H';
+                buffOut[dataOfs++] = (byte)'W';
+                buffOut[dataOfs++] = (byte)'R';
+                buffOut[dataOfs++] = (byte)(isReq ? 'Q' : 'E');
 
                 // The type is written low byte first, matching the reader's little-endian parse.
-                buffOut[dataOfs[0]++] = (byte)((ushort)pkt.PacketType & 0xff);
-                buffOut[dataOfs[0]++] = (byte)(((ushort)pkt.PacketType >> 8) & 0xff);
+                buffOut[dataOfs++] = (byte)((ushort)pkt.PacketType & 0xff);
+                buffOut[dataOfs++] = (byte)(((ushort)pkt.PacketType >> 8) & 0xff);
 
                 uint pktLen = (uint)ms.Length;
-                buffOut[dataOfs[0]++] = (byte)(pktLen & 0xff);
-                buffOut[dataOfs[0]++] = (byte)((pktLen >> 8) & 0xff);
-                buffOut[dataOfs[0]++] = (byte)((pktLen >> 16) & 0xff);
-                buffOut[dataOfs[0]++] = (byte)((pktLen >> 24) & 0xff);
+                buffOut[dataOfs++] = (byte)(pktLen & 0xff);
+                buffOut[dataOfs++] = (byte)((pktLen >> 8) & 0xff);
+                buffOut[dataOfs++] = (byte)((pktLen >> 16) & 0xff);
+                buffOut[dataOfs++] = (byte)((pktLen >> 24) & 0xff);
 
                 Array.Copy(ms.ToArray(), 0, buffOut, 10, ms.Length);
-                dataOfs[0] += (int)ms.Length;
+                dataOfs += (int)ms.Length;
 
                 return buffOut;
             }
