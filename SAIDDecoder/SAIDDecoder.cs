@@ -52,7 +52,7 @@ namespace SAIDDecoder
 				String idstring = System.Text.Encoding.ASCII.GetString(this.Payload, 0, this.Payload.Length);
 				
 				string result = "0";
-				int i, tmp, evenSum = 0, oddSum = 0, pos = 0;
+				int i, doubledDigitSum, evenSum = 0, oddSum = 0, pos = 0;
 				string evenStr = "";
 				
 				// Luhn-style check over the first 12 digits: digits at even indexes are summed,
@@ -71,12 +71,12 @@ namespace SAIDDecoder
 				// The concatenated odd-index digits are doubled and the digits of the product
 				// summed; e.g. "123456" doubles to 246912, summing to 24.
 				evenStr = ((Int32.Parse(evenStr))*2).ToString(System.Globalization.CultureInfo.InvariantCulture);
-				tmp = evenStr.Aggregate(0,( c ,i1 ) => c + Byte.Parse(i1.ToString(System.Globalization.CultureInfo.InvariantCulture)));
-				int controlDgt = oddSum + tmp; 
+				doubledDigitSum = evenStr.Aggregate(0,( sum ,digit ) => sum + Byte.Parse(digit.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+				int total = oddSum + doubledDigitSum; 
 				// The control digit is what brings the total up to a multiple of ten; a total of
 				// 37 gives 3, a total of 40 gives 0.
-				int eq = (10 - controlDgt % 10) % 10;
-				result = eq.ToString(System.Globalization.CultureInfo.InvariantCulture);
+				int controlDigit = (10 - total % 10) % 10;
+				result = controlDigit.ToString(System.Globalization.CultureInfo.InvariantCulture);
 				if (result[0] != idstring[12]) return false;
 				
 				// The two-digit year is first read as 20YY; an impossible date such as month 13
@@ -92,7 +92,7 @@ namespace SAIDDecoder
 				// minus its base counts whole years, months and days.
 				DateTime span = birth.Add(System.DateTime.Now.Subtract(dob));
 				
-				string mAge = string.Format("{0} Yrs, {1} Mths, {2} Days, {3} Hrs, {4} Mins, {5} Sec.",span.Year-1,span.Month-1,span.Day-1,
+				string age = string.Format("{0} Yrs, {1} Mths, {2} Days, {3} Hrs, {4} Mins, {5} Sec.",span.Year-1,span.Month-1,span.Day-1,
 				                                                    span.Hour,span.Minute,span.Second);
 				
 				//get dob
@@ -102,7 +102,7 @@ namespace SAIDDecoder
 				//get Citizen
 				numberInfo.SACitizen = Byte.Parse(idstring.Substring(10,1)) == 0 ? "Yes" : "No";
 				//calc age
-				numberInfo.Age = mAge;
+				numberInfo.Age = age;
 				numberInfo.DocumentType = "ID ZA";
 				numberInfo.IdNumber = idstring;
 				
@@ -119,8 +119,7 @@ namespace SAIDDecoder
 				return true;	
 				
 				
-			} catch (Exception e) {
-				String message = e.Message;
+			} catch (Exception) {
 			}
 			return false;
 			
